@@ -1,0 +1,185 @@
+using SharedLibrary;
+using SharedLibrary.Log4Net;
+using System;
+using System.IO;
+using System.ServiceProcess;
+using System.Configuration;
+using System.Diagnostics;
+using System.Security.Principal;
+using System.Threading;
+using SharedLibrary.BackEndService;
+using System.Net;
+using Microsoft.Win32;
+
+namespace CashDrawerService
+{
+    public partial class CashDrawer : ServiceBase
+    {
+        public bool IsCallUserPermissionAccess = false;
+        public void RunAsConsole(string[] args)
+        {
+            OnStart(args);
+            OnStop();
+        }
+        Timer ServiceTimerCallUserPermissionAccess = null;
+        private static readonly string RegistryPath = @"SOFTWARE\syvaRia\iGO360";
+        private static readonly string RegKeyMultipleReaders = "MultipleCreditCardReader";
+        ILogService logService = new FileLogService(typeof(CashDrawer));
+
+        public CashDrawer()
+        {
+            try
+            {
+                InitializeComponent();
+            }
+            catch
+            {
+                // Not throwing exception intentionally on this class.
+            }
+        }
+
+        protected override void OnStart(string[] args)
+        {
+
+            var timerDelegate = new TimerCallback(CallUserPermissionAccess);
+            TimeSpan d = new TimeSpan(0, 0, 20);
+            TimeSpan p = new TimeSpan(0, 1, 0);
+            ServiceTimerCallUserPermissionAccess = new Timer(timerDelegate, null, d, p);
+            try
+            {
+                ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls12;
+                using (var client = CommonFunctionsWCF.GetCashDrawerEndPoint())
+                {
+                    string ClubNumber = string.Empty;
+                    if (!IsCallUserPermissionAccess)
+                    {
+                        using (RegistryKey localKey = SharedLibrary.RegistryHelper.GetLocalMachineRK().OpenSubKey(SharedLibrary.Setting.RegistryPath))
+                        {
+                            if (localKey != null)
+                            {
+                                ClubNumber = (string)localKey.GetValue(("ClubNum").ToUpper());
+                            }
+                        }
+                    }
+                    AuthRequest autr = new AuthRequest
+                    {
+                        ClubNumber = ClubNumber,
+                        SecretKey = SharedLibrary.CommonFunctions.DecryptQueryString(SharedLibrary.RegistryHelper.ReadRegKey(SharedLibrary.RegistryHelper.RegKey.IGO360_RK, null), false)
+                    };
+
+
+                    UtilitySettingResponse mCCR = client.GetMultipleCreditCardReader(autr);
+                    try
+                    {
+
+                        RegistryKey key;
+
+                        key = SharedLibrary.RegistryHelper.GetLocalMachineRK();
+                        using (RegistryKey rkeyControl = key.OpenSubKey(RegistryPath, true))
+                        {
+                            if (rkeyControl != null)
+                            {
+                                rkeyControl.SetValue(RegKeyMultipleReaders.ToString(), mCCR.MultipleCreditCardReader);
+                            }
+                            else
+                            {
+                                using (RegistryKey newKey = key.CreateSubKey(string.Format(@"{0}\{1}", RegistryPath, RegKeyMultipleReaders), true))
+                                {
+                                    if (newKey != null)
+                                    {
+                                        newKey.SetValue(RegKeyMultipleReaders.ToString(), mCCR.MultipleCreditCardReader);
+                                    }
+                                    else
+                                    {
+                                        throw new Exception("Unable to write registry keys");
+                                    }
+                                }
+                            }
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        logService.Error("[Method : OnStart - GetMultipleCreditCardReader]         [Exception " + ex.Message + "]         [ StackTrace " + ex.StackTrace + "]");
+                    }
+                }
+            }
+            catch
+            {
+                try
+                {
+                    using (var key = SharedLibrary.RegistryHelper.GetLocalMachineRK().OpenSubKey(SharedLibrary.Setting.RegistryPath, true))
+                    {
+                        if (key != null)
+                        {
+                            var value = (string)key.GetValue("MultipleCreditCardReader");
+                            if (value == null || value.ToLower() != "true")
+                            {
+                                key.SetValue("MultipleCreditCardReader", false);
+                            }
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    logService.Error("[Method : OnStart]         [Exception " + ex.Message + "]         [ StackTrace " + ex.StackTrace + "]");
+                }
+            }
+        }
+
+        private void CallUserPermissionAccess(object state)
+        {
+            try
+            {
+                string ClubNumber = string.Empty;
+                if (!IsCallUserPermissionAccess)
+                {
+                    using (RegistryKey localKey = SharedLibrary.RegistryHelper.GetLocalMachineRK().OpenSubKey(SharedLibrary.Setting.RegistryPath))
+                    {
+                        if (localKey != null)
+                        {
+                            ClubNumber = (string)localKey.GetValue(("ClubNum").ToUpper());
+                        }
+                    }
+                }
+                ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls12;
+                using (var client = CommonFunctionsWCF.GetCashDrawerEndPoint())
+                {
+                    AuthRequest aur = new AuthRequest
+                    {
+                        ClubNumber = ClubNumber,
+                        SecretKey = SharedLibrary.CommonFunctions.DecryptQueryString(SharedLibrary.RegistryHelper.ReadRegKey(SharedLibrary.RegistryHelper.RegKey.IGO360_RK, null), false)
+                    };
+
+
+                    EmployeesResponse emp = client.GetAllUserPermissionRequest(aur);
+
+                    string targetPath = SharedLibrary.Setting.ExeShortcutPath;
+                    string targetFilePath = SharedLibrary.Setting.CashDrawerPermissionFilePath;
+                    if (Directory.Exists(targetPath))
+                    {
+                        Console.WriteLine("That path exists already.");
+                    }
+                    else
+                    {
+                        // Try to create the directory.
+                        Directory.CreateDirectory(targetPath);
+                    }
+                    File.Delete(targetFilePath);
+                    for (int i = 0; i < emp.Employees.Length; i++)
+                    {
+                        using (StreamWriter tw = File.AppendText(targetFilePath))
+                        {
+                            tw.WriteLine(SharedLibrary.CommonFunctions.EncryptQueryString(Convert.ToString(emp.Employees[i].EmployeeID)) + "," + SharedLibrary.CommonFunctions.EncryptQueryString(Convert.ToString(emp.Employees[i].PermissionID)) + "," + SharedLibrary.CommonFunctions.EncryptQueryString(Convert.ToString(emp.Employees[i].UserFirstName)) + "," + SharedLibrary.CommonFunctions.EncryptQueryString(Convert.ToString(emp.Employees[i].UserLastName)));
+                        }
+                    }
+
+                }
+            }
+            catch (Exception ex)
+            {
+                logService.Error("[Method : CallUserPermissionAccess]         [Exception " + ex.Message + "]         [ StackTrace " + ex.StackTrace + "]");
+            }
+            IsCallUserPermissionAccess = false;
+        }
+    }
+}
