@@ -56,10 +56,10 @@ namespace elbeVio
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             String strSecretKey = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.SecretKey);
-            String strClubDrawerID = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubDrawerID);
-            String strUserName = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.UserName);
-            String strLoginUser = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.LoginUser);
-            String strClubNumber = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubNumber);
+            String strClubDrawerID = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubCashDrawerID);
+            String strUserName = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.User);
+            String strLoginUser = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.User);
+            String strClubNumber = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubNum);
             if (string.IsNullOrWhiteSpace(strSecretKey) || string.IsNullOrWhiteSpace(strClubDrawerID) ||
                 string.IsNullOrWhiteSpace(strUserName) || string.IsNullOrWhiteSpace(strLoginUser)
                 || string.IsNullOrEmpty(strClubNumber))
@@ -83,10 +83,10 @@ namespace elbeVio
             }
 
             //set key
-            m_strKey = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.Key);
+            m_strKey = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FacilityKey);
             if (String.IsNullOrEmpty(m_strKey))
             {
-                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.Key, "REPLACE_WITH_BASE64_KEY");
+                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.FacilityKey, "REPLACE_WITH_BASE64_KEY");
                 m_strKey = "REPLACE_WITH_BASE64_KEY";
             }
 
@@ -98,9 +98,9 @@ namespace elbeVio
         {
             try
             {
-                string IsBarcodeInstalled = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.BarcodeInstaller);
+                string IsBarcodeInstalled = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.BarcodeScanner);
 
-                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.BarcodeInstaller, string.IsNullOrWhiteSpace(IsBarcodeInstalled) ? "1" : IsBarcodeInstalled);
+                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.BarcodeScanner, string.IsNullOrWhiteSpace(IsBarcodeInstalled) ? "1" : IsBarcodeInstalled);
 
                 _bIsAdmin = true;
             }
@@ -116,11 +116,11 @@ namespace elbeVio
                 return;
             }
 
-            Common.Global.Portnumber = (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessPort) == null) ? "36016" : RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessPort);
+            Common.Global.Portnumber = (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.Port) == null) ? "36016" : RegistryHelper.ReadRegKey(RegistryHelper.RegKey.Port);
 
             LoadComPortComboBox();
             LoadSecondsComboBox();
-            string strIsDoorAccess = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.IsDoorAccess);
+            string strIsDoorAccess = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessEnabled);
             bool isDoorEnabled = false;
             if (!Boolean.TryParse(strIsDoorAccess, out isDoorEnabled))
             {
@@ -128,15 +128,15 @@ namespace elbeVio
             }
             _cbEnableDoorAccess.IsChecked = isDoorEnabled;
             _cmbComPort.IsEnabled = isDoorEnabled;
-            _cmbComPort.SelectedValue = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ComPort);
+            _cmbComPort.SelectedValue = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessComPort);
             _cmbDoorTime.IsEnabled = isDoorEnabled;
-            _cmbDoorTime.SelectedValue = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorTime);
+            _cmbDoorTime.SelectedValue = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessOpenSeconds);
 
-            _txtFacilityID.Text = Encryption.Decrypt(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.Key), RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FacilityID));
+            _txtFacilityID.Text = Encryption.Decrypt(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FacilityKey), RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FacilityID));
 
             _txtClubName.Text = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubName);
-            _txtClubNumber.Text = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubNumber);
-            _txtLoginUser.Text = CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.LoginUser), false);
+            _txtClubNumber.Text = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubNum);
+            _txtLoginUser.Text = CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.User), false);
             _ChkBarcodeInstaller.IsChecked = false;
             _ChkCreditCardSwiper.IsChecked = false;
             _ChkCashDrawer.IsChecked = _ChkCashDrawer1.IsChecked = false;
@@ -144,20 +144,20 @@ namespace elbeVio
             _ChkThermalPrinter.IsChecked = _ChkThermalPrinter1.IsChecked = false;
             string strValue = string.Empty;
 
-            strValue = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.BarcodeInstaller);
+            strValue = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.BarcodeScanner);
             if (!string.IsNullOrEmpty(strValue) && strValue == "1")
             {
                 _ChkBarcodeInstaller.IsChecked = true;
             }
 
-            strValue = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.CashDrawerEnabled);
+            strValue = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.CashDrawer);
             if (!string.IsNullOrEmpty(strValue) && strValue == "1")
             {
                 _ChkCashDrawer.IsChecked = _ChkCashDrawer1.IsChecked = true;
                 _isIISInstalled = true;
             }
 
-            strValue = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.CreditCardSwipeEnabled);
+            strValue = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.CreditCardSwiper);
             if (!string.IsNullOrEmpty(strValue) && strValue == "1")
             {
                 _ChkCreditCardSwiper.IsChecked = true;
@@ -171,32 +171,32 @@ namespace elbeVio
                 _isIISInstalled = true;
             }
 
-            strValue = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.BioMetrics);
+            strValue = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FingerPrint);
             if (!string.IsNullOrEmpty(strValue) && strValue == "1")
             {
                 _ChkBiometrics.IsChecked = _ChkBiometrics1.IsChecked = true;
                 _isIISInstalled = true;
             }
 
-            strValue = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.EnableSigPad);
+            strValue = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.SignaturePad);
             if (!string.IsNullOrEmpty(strValue) && strValue == "1")
             {
                 _ChkSigPad.IsChecked = true;
                 _isIISInstalled = true;
             }
 
-            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.IPAddress) != null)
+            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.IP) != null)
             {
-                _txtIP.Text = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.IPAddress);
+                _txtIP.Text = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.IP);
             }
             else
             {
                 _txtIP.Text = "127.0.0.1";
             }
 
-            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessPort) != null)
+            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.Port) != null)
             {
-                _txtPort.Text = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessPort);
+                _txtPort.Text = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.Port);
             }
             else
             {
@@ -209,18 +209,18 @@ namespace elbeVio
                 _txtDrawerName.Text = System.Environment.MachineName;
             }
 
-            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.PVendorID) != null)
+            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ProductID) != null)
             {
-                _txtProductID.Text = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.PVendorID);
+                _txtProductID.Text = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ProductID);
             }
             else
             {
                 _txtProductID.Text = "0500";
             }
 
-            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.VVendorID) != null)
+            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.VendorID) != null)
             {
-                _txtVendorID.Text = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.VVendorID);
+                _txtVendorID.Text = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.VendorID);
             }
             else
             {
@@ -287,9 +287,9 @@ namespace elbeVio
                         emplDetails.CashDrawerName = _txtDrawerName.Text;
                         emplDetails.IsBatch = false;
                         emplDetails.ClubNumber = _txtClubNumber.Text;
-                        if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DeviceId) != null)
+                        if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubCashDrawerID) != null)
                         {
-                            emplDetails.ClubDrawerID = CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DeviceId), false);
+                            emplDetails.ClubDrawerID = CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubCashDrawerID), false);
                         }
                         else
                         {
@@ -303,9 +303,9 @@ namespace elbeVio
                             emplDetails.SecretKey = CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.SecretKey), false);
                             UtilitySettingResponse response = cs.UpdateUserPermissionRequest(emplDetails);
 
-                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.BarcodeInstaller) != (_ChkBarcodeInstaller.IsChecked == true ? "1" : "0"))
+                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.BarcodeScanner) != (_ChkBarcodeInstaller.IsChecked == true ? "1" : "0"))
                             {
-                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.BarcodeInstaller, _ChkBarcodeInstaller.IsChecked == true ? "1" : "0");
+                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.BarcodeScanner, _ChkBarcodeInstaller.IsChecked == true ? "1" : "0");
                                 if (_ChkBarcodeInstaller.IsChecked == true)
                                 {
                                     CommonFunctions.CreateShortcutExe("BarcodeScanner", SharedLibrary.Setting.ExeShortcutPath, "D");
@@ -319,9 +319,9 @@ namespace elbeVio
                                 }
                             }
 
-                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.CreditCardSwipeEnabled) != (_ChkCreditCardSwiper.IsChecked == true ? "1" : "0"))
+                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.CreditCardSwiper) != (_ChkCreditCardSwiper.IsChecked == true ? "1" : "0"))
                             {
-                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.CreditCardSwipeEnabled, _ChkCreditCardSwiper.IsChecked == true ? "1" : "0");
+                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.CreditCardSwiper, _ChkCreditCardSwiper.IsChecked == true ? "1" : "0");
                                 if (_ChkCreditCardSwiper.IsChecked == true)
                                 {
                                     CreditCardSwipeExeRun();
@@ -345,9 +345,9 @@ namespace elbeVio
                                 CommonFunctions.RemoveWebsiteinIIS(Setting.WebsiteName);
                             }
 
-                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.CashDrawerEnabled) != (_ChkCashDrawer.IsChecked == true ? "1" : "0"))
+                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.CashDrawer) != (_ChkCashDrawer.IsChecked == true ? "1" : "0"))
                             {
-                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.CashDrawerEnabled, _ChkCashDrawer.IsChecked == true ? "1" : "0");
+                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.CashDrawer, _ChkCashDrawer.IsChecked == true ? "1" : "0");
                                 if (_ChkCashDrawer.IsChecked == true)
                                 {
                                     CashDrawerServiceExeRun();
@@ -358,19 +358,19 @@ namespace elbeVio
                                 }
                             }
 
-                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.IsDoorAccess) != _cbEnableDoorAccess.IsChecked.ToString())
+                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessEnabled) != _cbEnableDoorAccess.IsChecked.ToString())
                             {
-                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.IsDoorAccess, _cbEnableDoorAccess.IsChecked.ToString());
+                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.DoorAccessEnabled, _cbEnableDoorAccess.IsChecked.ToString());
                             }
 
-                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ComPort) != _cmbComPort.Text)
+                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessComPort) != _cmbComPort.Text)
                             {
-                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.ComPort, _cmbComPort.Text);
+                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.DoorAccessComPort, _cmbComPort.Text);
                             }
 
-                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorTime) != _cmbDoorTime.Text)
+                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessOpenSeconds) != _cmbDoorTime.Text)
                             {
-                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.DoorTime, _cmbDoorTime.Text);
+                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.DoorAccessOpenSeconds, _cmbDoorTime.Text);
                             }
                             // if the response is 0 it failed to update
                             // if the response is -1 it means that drawer is already existing for this club
@@ -399,75 +399,75 @@ namespace elbeVio
                                 RegistryHelper.WriteRegKey(RegistryHelper.RegKey.CashDrawerName, _txtDrawerName.Text);
                             }
 
-                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.IPAddress) != _txtIP.Text)
+                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.IP) != _txtIP.Text)
                             {
-                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.IPAddress, _txtIP.Text);
+                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.IP, _txtIP.Text);
                             }
 
-                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessPort) != _txtPort.Text)
+                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.Port) != _txtPort.Text)
                             {
-                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.DoorAccessPort, _txtPort.Text);
+                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.Port, _txtPort.Text);
                                 UpdatePortbinding();
                             }
 
-                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.VVendorID) != _txtVendorID.Text)
+                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.VendorID) != _txtVendorID.Text)
                             {
-                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.VVendorID, _txtVendorID.Text);
+                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.VendorID, _txtVendorID.Text);
                             }
 
-                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.PVendorID) != _txtProductID.Text)
+                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ProductID) != _txtProductID.Text)
                             {
-                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.PVendorID, _txtProductID.Text);
+                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.ProductID, _txtProductID.Text);
                             }
 
                             if (_cmbPrinterName.SelectedItem != null)
                             {
                                 string printerName = _cmbPrinterName.SelectedItem.ToString();
-                                if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.PrinterName) != printerName)
+                                if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ReceiptPrinter) != printerName)
                                 {
                                     if (printerName == "None")
                                     {
                                         printerName = string.Empty;
                                     }
-                                    RegistryHelper.WriteRegKey(RegistryHelper.RegKey.PrinterName, printerName);
+                                    RegistryHelper.WriteRegKey(RegistryHelper.RegKey.ReceiptPrinter, printerName);
                                 }
                             }
                             else
                             {
-                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.PrinterName, string.Empty);
+                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.ReceiptPrinter, string.Empty);
                             }
 
                             string printerCopies = _cmbPrinterCopies.SelectedValue.ToString();
-                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.PrinterCopies) != printerCopies)
+                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ReceiptCopies) != printerCopies)
                             {
                                 if (string.IsNullOrWhiteSpace(printerCopies))
                                 {
                                     printerCopies = "1";
                                 }
-                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.PrinterCopies, printerCopies);
+                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.ReceiptCopies, printerCopies);
                             }
 
-                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.PrinterReceiptFooter) != _txtReceiptFooter.Text)
+                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ReceiptFooter) != _txtReceiptFooter.Text)
                             {
-                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.PrinterReceiptFooter, _txtReceiptFooter.Text.Trim());
+                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.ReceiptFooter, _txtReceiptFooter.Text.Trim());
                             }
 
-                            if (CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DeviceId), false) != response.ClubCashDrawerID.ToString())
+                            if (CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubCashDrawerID), false) != response.ClubCashDrawerID.ToString())
                             {
-                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.DeviceId, CommonFunctions.EncryptQueryString(response.ClubCashDrawerID.ToString()));
+                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.ClubCashDrawerID, CommonFunctions.EncryptQueryString(response.ClubCashDrawerID.ToString()));
                             }
                             if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ThermalPrinter) != (_ChkThermalPrinter.IsChecked == true ? "1" : "0"))
                             {
                                 RegistryHelper.WriteRegKey(RegistryHelper.RegKey.ThermalPrinter, _ChkThermalPrinter.IsChecked == true ? "1" : "0");
                             }
-                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.EnableSigPad) != (_ChkSigPad.IsChecked == true ? "1" : "0"))
+                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.SignaturePad) != (_ChkSigPad.IsChecked == true ? "1" : "0"))
                             {
-                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.EnableSigPad, _ChkSigPad.IsChecked == true ? "1" : "0");
+                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.SignaturePad, _ChkSigPad.IsChecked == true ? "1" : "0");
                             }
                             bool isRestartRequired = false;
-                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.BioMetrics) != (_ChkBiometrics.IsChecked == true ? "1" : "0"))
+                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FingerPrint) != (_ChkBiometrics.IsChecked == true ? "1" : "0"))
                             {
-                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.BioMetrics, _ChkBiometrics.IsChecked == true ? "1" : "0");
+                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.FingerPrint, _ChkBiometrics.IsChecked == true ? "1" : "0");
                                 _cmbFingerPrintReader.IsEnabled = _ChkBiometrics.IsChecked == true ? true : false;
                                 if (_ChkBiometrics.IsChecked == true)
                                 {
@@ -480,9 +480,9 @@ namespace elbeVio
                                 }
                             }
 
-                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.BioMetrics) == "1" && _cmbFingerPrintReader.SelectedValue != null && RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FingerPrintReaderName) != _cmbFingerPrintReader.SelectedValue.ToString())
+                            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FingerPrint) == "1" && _cmbFingerPrintReader.SelectedValue != null && RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FingerPrintReader) != _cmbFingerPrintReader.SelectedValue.ToString())
                             {
-                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.FingerPrintReaderName, _cmbFingerPrintReader.SelectedValue.ToString());
+                                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.FingerPrintReader, _cmbFingerPrintReader.SelectedValue.ToString());
                             }
                             PleaseWaitToggle(show: false);
 
@@ -924,7 +924,7 @@ namespace elbeVio
                 _cmbPrinterName.Items.Add(sPrinter);
             }
 
-            _receiptPrinter = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.PrinterName);
+            _receiptPrinter = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ReceiptPrinter);
 
             if (string.IsNullOrWhiteSpace(_receiptPrinter))
             {
@@ -962,7 +962,7 @@ namespace elbeVio
         private void LoadPrinterReceiptCopies()
         {
             int nPrinterCopies = 1;
-            if (!Int32.TryParse(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.PrinterCopies), out nPrinterCopies) || nPrinterCopies < 1 || nPrinterCopies > 2)
+            if (!Int32.TryParse(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ReceiptCopies), out nPrinterCopies) || nPrinterCopies < 1 || nPrinterCopies > 2)
             {
                 nPrinterCopies = 1;
             }
@@ -975,7 +975,7 @@ namespace elbeVio
         /// </summary>
         private void LoadReceiptFooter()
         {
-            _txtReceiptFooter.Text = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.PrinterReceiptFooter);
+            _txtReceiptFooter.Text = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ReceiptFooter);
         }
 
         private void _cmbPrinterName_Opened(object sender, EventArgs e)
@@ -1002,8 +1002,8 @@ namespace elbeVio
             try
             {
                 string strUrl = @"http://localhost:36016";
-                string strIP = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.IPAddress);
-                string strPort = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessPort);
+                string strIP = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.IP);
+                string strPort = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.Port);
                 if (!string.IsNullOrWhiteSpace(strIP) && !string.IsNullOrWhiteSpace(strPort))
                 {
                     strUrl = string.Format(@"http://{0}:{1}/api/CashDrawer/PrintTest", strIP, strPort);
@@ -1258,12 +1258,12 @@ namespace elbeVio
 
         private void _btnSignOut_Click(object sender, RoutedEventArgs e)
         {
-            RegistryHelper.WriteRegKey(RegistryHelper.RegKey.UserName, string.Empty);
-            RegistryHelper.WriteRegKey(RegistryHelper.RegKey.ClubNumber, string.Empty);
+            RegistryHelper.WriteRegKey(RegistryHelper.RegKey.User, string.Empty);
+            RegistryHelper.WriteRegKey(RegistryHelper.RegKey.ClubNum, string.Empty);
             RegistryHelper.WriteRegKey(RegistryHelper.RegKey.ClubName, string.Empty);
-            RegistryHelper.WriteRegKey(RegistryHelper.RegKey.CashDrawerEnabled, "0");
+            RegistryHelper.WriteRegKey(RegistryHelper.RegKey.CashDrawer, "0");
             RegistryHelper.WriteRegKey(RegistryHelper.RegKey.SecretKey, string.Empty);
-            RegistryHelper.WriteRegKey(RegistryHelper.RegKey.ClubDrawerID, string.Empty);
+            RegistryHelper.WriteRegKey(RegistryHelper.RegKey.ClubCashDrawerID, string.Empty);
 
             Login lgn = new Login(null);
             lgn.Show();

@@ -26,8 +26,8 @@ namespace BarcodeScannerWPF
         public static volatile bool IsEveryOneHoursJobRunning = false;
         public static volatile bool IsSendToByteFileThread = false;
         public static ILogService logService = new FileLogService(typeof(Job));
-        public static string checknet = string.Format("https://{0}.syvaria.com/", RegistryHelper.ReadRegKey(RegistryHelper.RegKey.SubDomain));
-        public static bool debug = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DEBUG) == "1" ? true : false;
+        public static string checknet = string.Format("https://{0}.syvaria.com/", RegistryHelper.ReadRegKey(RegistryHelper.RegKey.InstanceName));
+        public static bool debug = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.Debug) == "1" ? true : false;
         #endregion
 
 
@@ -146,7 +146,7 @@ namespace BarcodeScannerWPF
                 else
                 {
                     CustomerObj.Barcode = Barcode;
-                    CustomerObj.Location = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.Location);
+                    CustomerObj.Location = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.CashDrawerName);
                     CustomerObj.DateTime = DateTime.UtcNow;
                     CustomerObj.Result = "Access Denied";
                     CustomerObj.Reason = "Network problem and local database not synced properly, please contact your admininistartor.";
@@ -156,7 +156,7 @@ namespace BarcodeScannerWPF
             catch (System.Exception exception)
             {
                 CustomerObj.Barcode = Barcode;
-                CustomerObj.Location = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.Location);
+                CustomerObj.Location = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.CashDrawerName);
                 CustomerObj.DateTime = DateTime.UtcNow;
                 CustomerObj.Result = "Access Denied";
                 CustomerObj.Reason = "Some Error Occurred : Please contact your administartor.";
@@ -224,8 +224,8 @@ namespace BarcodeScannerWPF
                                         DataRow dr = dtRow.Rows[0];
                                         CustomerBarcodeValidationRequest CustomerObj = new CustomerBarcodeValidationRequest();
                                         CustomerObj.Barcode = dr["Barcode"].ToString();
-                                        CustomerObj.ClubNumber = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubNumber);
-                                        CustomerObj.SecretKey = CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.SecretKeyEnc), false);
+                                        CustomerObj.ClubNumber = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubNum);
+                                        CustomerObj.SecretKey = CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.SecretKey), false);
                                         CustomerBarcodeValidationResponse ret_CustomerByBarcode = objBarcode.ValidateCustomerByBarcode(CustomerObj);
                                         logService.Info("[Method : SendFileToByte]         [ Succeeded to send attendance via WCF ]");
                                     }
@@ -286,8 +286,8 @@ namespace BarcodeScannerWPF
                                 dt_start = DateTime.UtcNow; try
                                 {
                                     CustomerAttendanceFileUploadRequest attendance = new CustomerAttendanceFileUploadRequest();
-                                    attendance.ClubNumber = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubNumber);
-                                    attendance.SecretKey = CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.SecretKeyEnc), false);
+                                    attendance.ClubNumber = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubNum);
+                                    attendance.SecretKey = CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.SecretKey), false);
                                     attendance.Bytes = buffer;
                                     attendance.FileName = Attendance_FileName;
                                     CustomerAttendanceFileUploadResponse uploadResponse = objBarcode.UploadAttendanceFile(attendance);
@@ -299,16 +299,16 @@ namespace BarcodeScannerWPF
                                         CheckDirectoryExists(Attendance_Archived_Directory);
                                         AttendanceFileName = CheckFileExists(Attendance_Directory, Attendance_FileName);
                                         FileMoveRename(Attendance_Directory + Attendance_FileName, Attendance_Archived_Directory + AttendanceFileName);
-                                        RegistryHelper.WriteRegKey(RegistryHelper.RegKey.TrialOfSuccesfulUpload, Convert.ToString(0));
+                                        RegistryHelper.WriteRegKey(RegistryHelper.RegKey.FailedSyncCount, Convert.ToString(0));
                                     }
                                     else
                                     {
                                         result = 0;
-                                        if (!Int32.TryParse(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.TrialOfSuccesfulUpload), out result))
+                                        if (!Int32.TryParse(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FailedSyncCount), out result))
                                         {
                                             result = 0;
                                         }
-                                        RegistryHelper.WriteRegKey(RegistryHelper.RegKey.TrialOfSuccesfulUpload, Convert.ToString(++result));
+                                        RegistryHelper.WriteRegKey(RegistryHelper.RegKey.FailedSyncCount, Convert.ToString(++result));
                                     }
 
                                     logService.Info("[Method : SendFileToByte]         [File Upload Successful]         [Call time (s):" + ts.TotalSeconds + "]");
@@ -317,11 +317,11 @@ namespace BarcodeScannerWPF
                                 {
                                     TimeSpan tt = DateTime.UtcNow.Subtract(dt_start);
                                     result = 0;
-                                    if (!Int32.TryParse(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.TrialOfSuccesfulUpload), out result))
+                                    if (!Int32.TryParse(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FailedSyncCount), out result))
                                     {
                                         result = 0;
                                     }
-                                    RegistryHelper.WriteRegKey(RegistryHelper.RegKey.TrialOfSuccesfulUpload, Convert.ToString(++result));
+                                    RegistryHelper.WriteRegKey(RegistryHelper.RegKey.FailedSyncCount, Convert.ToString(++result));
                                     logService.Error("[Method : SendFileToByte]         [Exception " + exception.Message + "]         [ StackTrace " + exception.StackTrace + "]         [Call time (s):" + tt.TotalSeconds + "]");
                                 }
                                 finally
@@ -338,11 +338,11 @@ namespace BarcodeScannerWPF
                     catch (Exception exception)
                     {
                         result = 0;
-                        if (!Int32.TryParse(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.TrialOfSuccesfulUpload), out result))
+                        if (!Int32.TryParse(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FailedSyncCount), out result))
                         {
                             result = 0;
                         }
-                        RegistryHelper.WriteRegKey(RegistryHelper.RegKey.TrialOfSuccesfulUpload, Convert.ToString(++result));
+                        RegistryHelper.WriteRegKey(RegistryHelper.RegKey.FailedSyncCount, Convert.ToString(++result));
                         IsSendToByteFileThread = false;
                         logService.Error("[Method : SendFileToByte]         [Error in File Upload]         [Exception " + exception.Message + "]         [ StackTrace " + exception.StackTrace + "]");
                     }
@@ -433,8 +433,8 @@ namespace BarcodeScannerWPF
                         try
                         {
                             CustomerDetailRequest CustomerDetailObj = new CustomerDetailRequest();
-                            CustomerDetailObj.ClubNumber = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubNumber);
-                            CustomerDetailObj.SecretKey = CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.SecretKeyEnc), false);
+                            CustomerDetailObj.ClubNumber = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubNum);
+                            CustomerDetailObj.SecretKey = CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.SecretKey), false);
                             CustomerDetailResponseObj = objBarcode.GetCustomerDetailsByClubNumber(CustomerDetailObj);
 
                             var ts = DateTime.UtcNow.Subtract(dt_start);
@@ -458,7 +458,7 @@ namespace BarcodeScannerWPF
                                         FileMoveRename(ImportFile_Directory + FileName, ImportFile_Directory + ConfigurationManager.AppSettings["FileName"].ToString());
                                     }
                                     CustomerBarcodeCache.BarcodeDataTable = GetDataTableFromCsv(ImportFile_Directory + ConfigurationManager.AppSettings["FileName"].ToString(), null);
-                                    RegistryHelper.WriteRegKey(RegistryHelper.RegKey.LastSuccessfulSyncDate, DateTime.Now.ToString());
+                                    RegistryHelper.WriteRegKey(RegistryHelper.RegKey.LastOfflineSync, DateTime.Now.ToString());
                                 }
                                 catch (Exception exception)
                                 {
@@ -515,7 +515,7 @@ namespace BarcodeScannerWPF
             Customer CustomerObj = new Customer();
             CustomerObj.Barcode = Barcode;
             CustomerObj.DateTime = DateTime.UtcNow;
-            CustomerObj.Location = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.Location);
+            CustomerObj.Location = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.CashDrawerName);
             try
             {
                 if (DTable != null && DTable.Rows.Count > 0)
@@ -539,7 +539,7 @@ namespace BarcodeScannerWPF
                         {
                             if (Convert.ToInt32(DTable.Rows[0]["IsAllowAccess"].ToString().Trim()) == 1)
                             {
-                                if (Convert.ToBoolean(DTable.Rows[0]["IsTransferable"].ToString().Trim()) || DTable.Rows[0]["ClubNumber"].ToString() == RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubNumber))
+                                if (Convert.ToBoolean(DTable.Rows[0]["IsTransferable"].ToString().Trim()) || DTable.Rows[0]["ClubNumber"].ToString() == RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubNum))
                                 {
                                     CustomerObj.Result = "Access Granted";
                                     CustomerObj.Reason = "N/A";
@@ -890,14 +890,14 @@ namespace BarcodeScannerWPF
         public static void OpenAndCloseDoor()
         {
             // Read Value . From Value
-            string reader_com_port = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ComPort);
+            string reader_com_port = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessComPort);
 
             if (string.IsNullOrWhiteSpace(reader_com_port))
             {// Can't do any work.
                 return;
             }
 
-            string reader_com_delay_test = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ComDelay);
+            string reader_com_delay_test = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessOpenSeconds);
             int reader_com_delay = -1;
             if (!Int32.TryParse(reader_com_delay_test, out reader_com_delay))
             {// Bad Value, Use default

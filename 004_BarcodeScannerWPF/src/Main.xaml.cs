@@ -3,10 +3,7 @@ using DPUruNet;
 using Hardcodet.Wpf.TaskbarNotification;
 using Microsoft.Win32;
 using SharedLibrary;
-using SharedLibrary.AngelSignInService;
 using SharedLibrary.Log4Net;
-using SharedLibrary.Membership;
-using SharedLibrary.RegisterService;
 using SharedLibrary.Types;
 using SharedLibrary.Types.FingerPrint;
 using SharedLibrary.USBDevices;
@@ -36,7 +33,7 @@ namespace BarcodeScannerWPF
     public partial class Main
     {
         #region Member Variables
-        public static bool _debug = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegDebugMode) == "1" ? true : false;
+        public static bool _debug = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.Debug) == "1" ? true : false;
         private Timer _Timer = null;
         private Timer _TimerSendFile = null;
         protected KeyboardWedgeScanner keyboardWedgeScanner;
@@ -95,7 +92,7 @@ namespace BarcodeScannerWPF
         {
             try
             {
-                string check_net_location = string.Format("{0}{1}", Job.checknet, RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegIGo360Folder));
+                string check_net_location = string.Format("{0}{1}", Job.checknet, RegistryHelper.ReadRegKey(RegistryHelper.RegKey.IGo360Folder));
                 string onlineVersionLocation = check_net_location + "/Version.txt";
 
                 Uri url = new Uri(onlineVersionLocation);
@@ -121,11 +118,11 @@ namespace BarcodeScannerWPF
                     //  Register or Update the Club Utility (MachineID, ComPort, etc.)
                     // -------------------------------------------------------------------
                     Guid MachineID;
-                    if (!Guid.TryParse(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegMachineID), out MachineID))
+                    if (!Guid.TryParse(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ID), out MachineID))
                     {
                         MachineID = Guid.NewGuid();
                     }
-                    RegistryHelper.WriteRegKey(RegistryHelper.RegKey.RegMachineID, MachineID.ToString());
+                    RegistryHelper.WriteRegKey(RegistryHelper.RegKey.ID, MachineID.ToString());
 
                     ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls12;
 
@@ -134,29 +131,29 @@ namespace BarcodeScannerWPF
                     //register the scanner
                     UtilitySettingRequest utilitySettingRequest = new UtilitySettingRequest();
                     utilitySettingRequest.ID = MachineID;
-                    utilitySettingRequest.ClubCashDrawerID = SharedLibrary.CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegCashDrawerID));
-                    utilitySettingRequest.ClubName = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegClubName);
-                    utilitySettingRequest.ClubNumber = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegClubKey);
-                    utilitySettingRequest.SecretKey = SharedLibrary.CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegSecretKey));
-                    utilitySettingRequest.DoorAccessEnabled = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegDoorAccessEnabled);
-                    utilitySettingRequest.DoorAccessComPort = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegDoorAccessComPort);
-                    utilitySettingRequest.DoorAccessOpenSeconds = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegDoorAccessOpenSeconds);
-                    utilitySettingRequest.BarcodeScanner = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegBarcodeScanner);
-                    utilitySettingRequest.CashDrawer = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegCashDrawer);
-                    utilitySettingRequest.CreditCardSwiper = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegCreditCardSwiper);
-                    utilitySettingRequest.FacilityCode = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegFacilityCode);
-                    utilitySettingRequest.FacilityID = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegFacilityID);
-                    utilitySettingRequest.FacilityKey = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegFacilityKey);
-                    utilitySettingRequest.IP = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegIP);
-                    utilitySettingRequest.Port = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegPort);
-                    utilitySettingRequest.VendorID = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegVendorID);
-                    utilitySettingRequest.ProductID = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegProductID);
-                    utilitySettingRequest.Version = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegSoftwareVersion);
-                    utilitySettingRequest.CashDrawerName = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegCashDrawerName);
-                    utilitySettingRequest.ReceiptPrinter = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegReceiptPrinter);
-                    utilitySettingRequest.ReceiptCopies = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegReceiptCopies);
-                    utilitySettingRequest.ReceiptFooter = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegReceiptFooter);
-                    utilitySettingRequest.SecretKey = SharedLibrary.CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegSecretKey));
+                    utilitySettingRequest.ClubCashDrawerID = SharedLibrary.CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubCashDrawerID));
+                    utilitySettingRequest.ClubName = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubName);
+                    utilitySettingRequest.ClubNumber = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubNum);
+                    utilitySettingRequest.SecretKey = SharedLibrary.CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.SecretKey));
+                    utilitySettingRequest.DoorAccessEnabled = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessEnabled);
+                    utilitySettingRequest.DoorAccessComPort = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessComPort);
+                    utilitySettingRequest.DoorAccessOpenSeconds = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessOpenSeconds);
+                    utilitySettingRequest.BarcodeScanner = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.BarcodeScanner);
+                    utilitySettingRequest.CashDrawer = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.CashDrawer);
+                    utilitySettingRequest.CreditCardSwiper = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.CreditCardSwiper);
+                    utilitySettingRequest.FacilityCode = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FacilityCode);
+                    utilitySettingRequest.FacilityID = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FacilityID);
+                    utilitySettingRequest.FacilityKey = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FacilityKey);
+                    utilitySettingRequest.IP = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.IP);
+                    utilitySettingRequest.Port = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.Port);
+                    utilitySettingRequest.VendorID = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.VendorID);
+                    utilitySettingRequest.ProductID = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ProductID);
+                    utilitySettingRequest.Version = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.Version);
+                    utilitySettingRequest.CashDrawerName = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.CashDrawerName);
+                    utilitySettingRequest.ReceiptPrinter = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ReceiptPrinter);
+                    utilitySettingRequest.ReceiptCopies = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ReceiptCopies);
+                    utilitySettingRequest.ReceiptFooter = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ReceiptFooter);
+                    utilitySettingRequest.SecretKey = SharedLibrary.CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.SecretKey));
 
                     //update club utility data on server
                     httpBarcodeClient.UpdateClub360UtilitySettings(utilitySettingRequest);
@@ -186,18 +183,18 @@ namespace BarcodeScannerWPF
                     //Download the file
                     WebClient Client = new WebClient();
 
-                    if (!System.IO.Directory.Exists(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\" + RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegIGo360Folder)))
+                    if (!System.IO.Directory.Exists(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\" + RegistryHelper.ReadRegKey(RegistryHelper.RegKey.IGo360Folder)))
                     {
-                        System.IO.Directory.CreateDirectory(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\" + RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegIGo360Folder));
+                        System.IO.Directory.CreateDirectory(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\" + RegistryHelper.ReadRegKey(RegistryHelper.RegKey.IGo360Folder));
                     }
 
-                    if (!System.IO.File.Exists(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\" + RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegIGo360Folder) + "\\iGo360Utility" + strNewVerion + ".exe"))
+                    if (!System.IO.File.Exists(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\" + RegistryHelper.ReadRegKey(RegistryHelper.RegKey.IGo360Folder) + "\\iGo360Utility" + strNewVerion + ".exe"))
                     {
-                        Client.DownloadFile(url, System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\" + RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegIGo360Folder) + "\\iGo360Utility" + strNewVerion + ".exe");
+                        Client.DownloadFile(url, System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\" + RegistryHelper.ReadRegKey(RegistryHelper.RegKey.IGo360Folder) + "\\iGo360Utility" + strNewVerion + ".exe");
                     }
 
                     //Run the newest version
-                    System.Diagnostics.ProcessStartInfo Proc = new System.Diagnostics.ProcessStartInfo(Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\" + RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegIGo360Folder) + "\\iGo360Utility" + strNewVerion + ".exe");
+                    System.Diagnostics.ProcessStartInfo Proc = new System.Diagnostics.ProcessStartInfo(Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\" + RegistryHelper.ReadRegKey(RegistryHelper.RegKey.IGo360Folder) + "\\iGo360Utility" + strNewVerion + ".exe");
                     System.Diagnostics.Process.Start(Proc);
                 }
             }
@@ -242,7 +239,7 @@ namespace BarcodeScannerWPF
         private void EveryOneHoursJob(object state)
         {
             CustomerDetailResponse customerDetailRespond = Job.EveryOneHoursJob(state);
-            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegFingerPrintDevice) == "1" && RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegFingerPrintDevicePort) != "0")
+            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FingerPrint) == "1" && RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FingerPrintReader) != "0")
             {
                 Dictionary<int, DPUruNet.Fmd> fmds = new Dictionary<int, Fmd>();
 
@@ -355,7 +352,7 @@ namespace BarcodeScannerWPF
                     if (!s.Result.Equals(_strAccessGranted, StringComparison.InvariantCultureIgnoreCase))
                         return;
 
-                    var opendoor = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegDoorAccessEnabled);
+                    var opendoor = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessEnabled);
                     bool blnOpendoor = false;
                     if (!bool.TryParse(opendoor, out blnOpendoor))
                         blnOpendoor = false;
@@ -433,7 +430,7 @@ namespace BarcodeScannerWPF
                                 try
                                 {
                                     CustomerBarcodeValidationRequest request = new CustomerBarcodeValidationRequest();
-                                    var tmpStr = SharedLibrary.CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegCashDrawerID));
+                                    var tmpStr = SharedLibrary.CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubCashDrawerID));
                                     int iclubCashDrawerID = 0;
                                     int.TryParse(tmpStr, out iclubCashDrawerID);
 
@@ -443,8 +440,8 @@ namespace BarcodeScannerWPF
                                     if (itemsRequest.ClubCashDrawerID > 0) // do upc code check
                                     {
                                         itemsRequest.UPCCode = scannedData;
-                                        itemsRequest.ClubNumber = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegClubKey);
-                                        itemsRequest.SecretKey = SharedLibrary.CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegSecretKey));
+                                        itemsRequest.ClubNumber = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubNum);
+                                        itemsRequest.SecretKey = SharedLibrary.CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.SecretKey));
 
                                         var itemsResponse = httpBarcodeClient.GetItemDetailsByUPCCode(itemsRequest);
                                         if (itemsResponse.Items.Length > 0)
@@ -452,7 +449,7 @@ namespace BarcodeScannerWPF
                                             if (itemsResponse.Items[0].Reason == "Invalid Barcode.")
                                             {
                                                 request.Barcode = scannedData;
-                                                request.ClubNumber = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegClubKey);
+                                                request.ClubNumber = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubNum);
                                                 request.SecretKey = itemsRequest.SecretKey;
 
                                                 var respond = httpBarcodeClient.ValidateCustomerByBarcode(request);
@@ -478,8 +475,8 @@ namespace BarcodeScannerWPF
                                     else
                                     {
                                         request.Barcode = scannedData;
-                                        request.ClubNumber = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegClubKey);
-                                        request.SecretKey = SharedLibrary.CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegSecretKey));
+                                        request.ClubNumber = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubNum);
+                                        request.SecretKey = SharedLibrary.CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.SecretKey));
 
                                         var respond = httpBarcodeClient.ValidateCustomerByBarcode(request);
                                         TimeSpan ts = DateTime.UtcNow.Subtract(start);
@@ -520,8 +517,8 @@ namespace BarcodeScannerWPF
                             try
                             {
                                 CustomerFmdValidationRequest request = new CustomerFmdValidationRequest();
-                                request.ClubNumber = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegClubKey);
-                                request.SecretKey = SharedLibrary.CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegSecretKey));
+                                request.ClubNumber = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubNum);
+                                request.SecretKey = SharedLibrary.CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.SecretKey));
                                 request.RegistrationFmd = s.RegistrationFmd;
                                 request.VerificationFmd = s.VerificationFmd;
 
@@ -695,14 +692,14 @@ namespace BarcodeScannerWPF
                 lblCopyright.Content = String.Format(lblCopyright.Content.ToString(), DateTime.Now.Year);
 
                 // Registry Info Updates
-                RegistryHelper.RegistryWatcher(ref _lastOfflineSyncRegWatchStarted, RegistryHelper.RegKey.RegLastOfflineSyncDateTime, UpdateSyncDetails);
-                RegistryHelper.RegistryWatcher(ref _failedAttendanceSyncRegWatchStarted, RegistryHelper.RegKey.RegFailedAttendanceSyncCount, UpdateSyncDetails);
-                RegistryHelper.RegistryWatcher(ref _signedInRegWatchStarted, RegistryHelper.RegKey.RegLoginToken, UpdateSignedIn);
+                RegistryHelper.RegistryWatcher(ref _lastOfflineSyncRegWatchStarted, RegistryHelper.RegKey.LastOfflineSync, UpdateSyncDetails);
+                RegistryHelper.RegistryWatcher(ref _failedAttendanceSyncRegWatchStarted, RegistryHelper.RegKey.FailedSyncCount, UpdateSyncDetails);
+                RegistryHelper.RegistryWatcher(ref _signedInRegWatchStarted, RegistryHelper.RegKey.SecretKey, UpdateSignedIn);
 
                 // Signature Pad Registry Watcher
-                if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegSigPlus) == "1")
+                if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.SignaturePad) == "1")
                 {
-                    RegistryHelper.RegistryWatcher(ref _sigpadSigning, RegistryHelper.RegKey.RegSigPlusSignature, SignaturePadSigning, false);
+                    RegistryHelper.RegistryWatcher(ref _sigpadSigning, RegistryHelper.RegKey.SignaturePadControl, SignaturePadSigning, false);
                     sigPlusNET1.SetImageXSize(350);
                     sigPlusNET1.SetImageYSize(100);
                     sigPlusNET1.SetJustifyY(0);
@@ -761,14 +758,14 @@ namespace BarcodeScannerWPF
 
         private void StartFingerPrintIdentification(Dictionary<int, Fmd> fmds)
         {
-            string fingerPrintPort = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegFingerPrintDevicePort);
-            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegFingerPrintDevice) == "1" && fingerPrintPort != null && fingerPrintPort.Length > 1)
+            string fingerPrintPort = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FingerPrintReader);
+            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FingerPrint) == "1" && fingerPrintPort != null && fingerPrintPort.Length > 1)
             {
                 try
                 {
                     logService.Info("Start fingerprint identification");
                     if (!_fingerPrintRegistryWatcherStarted)
-                        RegistryHelper.RegistryWatcher(ref _fingerPrintRegistryWatcherStarted, RegistryHelper.RegKey.RegFingerPrintEnrollmentDT, FingerPrintEnrollmentUpdated, false);
+                        RegistryHelper.RegistryWatcher(ref _fingerPrintRegistryWatcherStarted, RegistryHelper.RegKey.FingerPrintEnrollingDT, FingerPrintEnrollmentUpdated, false);
 
                     if (_fingerPrintRegistryWatcherStarted)
                     {
@@ -825,7 +822,7 @@ namespace BarcodeScannerWPF
         private void FingerPrintEnrollmentUpdated()
         {
             DateTime fpts;
-            var strfpts = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegFingerPrintEnrollmentDT);
+            var strfpts = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FingerPrintEnrollingDT);
 
             if (strfpts == "update")
             {
@@ -860,7 +857,7 @@ namespace BarcodeScannerWPF
         {
             this.Dispatcher.Invoke(() => {
                 DateTime offlineSyncDateTime;
-                var strDateTime = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegLastOfflineSyncDateTime);
+                var strDateTime = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.LastOfflineSync);
                 if (DateTime.TryParse(strDateTime, out offlineSyncDateTime))
                 {
                     lblLastOfflineSyncDateTime.Content = offlineSyncDateTime.ToString("g");
@@ -877,7 +874,7 @@ namespace BarcodeScannerWPF
                 }
 
                 int sync_count;
-                var strCount = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegFailedAttendanceSyncCount);
+                var strCount = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FailedSyncCount);
                 if (int.TryParse(strCount, out sync_count))
                 {
                     lblFailedAttSyncCount.Content = sync_count.ToString();
@@ -898,7 +895,7 @@ namespace BarcodeScannerWPF
         private void UpdateSignedIn()
         {
             this.Dispatcher.Invoke(() => {
-                if(String.IsNullOrEmpty(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegLoginToken)))
+                if(String.IsNullOrEmpty(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.SecretKey)))
                 {   // show clickable "Login Now"
                     lblSignedInValue.Content = "No, sign-in now.";
                     lblSignedInValue.Cursor = System.Windows.Input.Cursors.Hand;
@@ -909,7 +906,7 @@ namespace BarcodeScannerWPF
                 {   // display Email
                     lblSignedInValue.PreviewMouseDown -= new System.Windows.Input.MouseButtonEventHandler(MenuItemSettings_Click);
 
-                    var Email = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegUserEmailID);
+                    var Email = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.User);
                     if (String.IsNullOrEmpty(Email))
                     {
                         lblSignedInValue.Content = "Yes";
@@ -930,7 +927,7 @@ namespace BarcodeScannerWPF
             {
                 if (sigPlusNET1.TabletConnectQuery())
                 {
-                    var Signing = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegSigPlusSignature);
+                    var Signing = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.SignaturePadControl);
                     if (Signing == "signing")
                     {
                         logService.Warn(string.Format("RegistryWatcher SignaturePadSigning triggered - Signing initiated"));
@@ -948,7 +945,7 @@ namespace BarcodeScannerWPF
                 {
                     logService.Error(string.Format("RegistryWatcher SignaturePadSigning triggered - No Signature Pad Detected"));
                     sigPlusNET1.Visible = false;
-                    RegistryHelper.WriteRegKey(RegistryHelper.RegKey.RegSigPlusPdfPage, string.Empty);
+                    RegistryHelper.WriteRegKey(RegistryHelper.RegKey.SignaturePadSigningData, string.Empty);
                 } });
         }
 
@@ -959,10 +956,10 @@ namespace BarcodeScannerWPF
             string regdata = string.Empty;
             DateTime signingTime = DateTime.Now;
 
-            RegistryHelper.WriteRegKey(RegistryHelper.RegKey.RegSigPlusPdfPage, string.Empty);
-            RegistryHelper.WriteRegKey(RegistryHelper.RegKey.RegSigPlusSignature, "restart"); // Clears the flag for restarting this thread
+            RegistryHelper.WriteRegKey(RegistryHelper.RegKey.SignaturePadSigningData, string.Empty);
+            RegistryHelper.WriteRegKey(RegistryHelper.RegKey.SignaturePadControl, "restart"); // Clears the flag for restarting this thread
             Thread.Sleep(500);
-            RegistryHelper.WriteRegKey(RegistryHelper.RegKey.RegSigPlusSignature, string.Empty);
+            RegistryHelper.WriteRegKey(RegistryHelper.RegKey.SignaturePadControl, string.Empty);
 
             this.Dispatcher.Invoke(() => {
                 sigPlusNET1.ClearTablet();
@@ -987,8 +984,8 @@ namespace BarcodeScannerWPF
                         catch { }
                     }
 
-                    state = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegSigPlusSignature);
-                    regdata = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegSigPlusPdfPage);
+                    state = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.SignaturePadControl);
+                    regdata = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.SignaturePadSigningData);
                     if (state == "stop" || state == "restart")
                     {
                         signingTime = DateTime.MinValue;
@@ -998,14 +995,14 @@ namespace BarcodeScannerWPF
                         this.Dispatcher.Invoke(() => {
                             sigPlusNET1.ClearTablet();
                         });
-                        RegistryHelper.WriteRegKey(RegistryHelper.RegKey.RegSigPlusPdfPage, string.Empty);
-                        RegistryHelper.WriteRegKey(RegistryHelper.RegKey.RegSigPlusSignature, string.Empty);
+                        RegistryHelper.WriteRegKey(RegistryHelper.RegKey.SignaturePadSigningData, string.Empty);
+                        RegistryHelper.WriteRegKey(RegistryHelper.RegKey.SignaturePadControl, string.Empty);
                         signingTime = DateTime.Now;
                     }
                     else if (imgdata != regdata)
                     {
                         signingTime = DateTime.Now;
-                        RegistryHelper.WriteRegKey(RegistryHelper.RegKey.RegSigPlusPdfPage, imgdata);
+                        RegistryHelper.WriteRegKey(RegistryHelper.RegKey.SignaturePadSigningData, imgdata);
                     }
 
                     Thread.Sleep(300);
@@ -1016,7 +1013,7 @@ namespace BarcodeScannerWPF
             {
                 logService.Warn(string.Format("RegistryWatcher SignaturePadSigning triggered - SigPad Stopped"));
 
-                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.RegSigPlusSignature, "stop");
+                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.SignaturePadControl, "stop");
 
                 this.Dispatcher.Invoke(() => {
                     sigPlusNET1.SetTabletState(0);
@@ -1115,7 +1112,7 @@ namespace BarcodeScannerWPF
                 if (!s.Result.Equals(_strAccessGranted, StringComparison.InvariantCultureIgnoreCase))
                     return;
 
-                var opendoor = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegDoorAccessEnabled);
+                var opendoor = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessEnabled);
                 bool blnOpendoor = false;
                 if (!bool.TryParse(opendoor, out blnOpendoor))
                     blnOpendoor = false;

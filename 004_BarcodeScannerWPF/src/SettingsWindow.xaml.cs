@@ -48,9 +48,9 @@ namespace BarcodeScannerWPF
             LoadSecondsComboBox();
 
             _txtClubName.Text = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubName);
-            _txtClubNumber.Text = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubNumber);
+            _txtClubNumber.Text = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubNum);
 
-            string sTemp = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.EnableDoorAccess);
+            string sTemp = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessEnabled);
             bool bTemp = false;
             // Anything bool.TryParse rejects, such as an empty value, counts as door access off.
             if (!bool.TryParse(sTemp, out bTemp))
@@ -61,7 +61,7 @@ namespace BarcodeScannerWPF
             _cmbComPort.SelectedValue = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessComPort);
 
             _cmbDoorTime.IsEnabled = bTemp;
-            _cmbDoorTime.SelectedValue = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessSeconds);
+            _cmbDoorTime.SelectedValue = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessOpenSeconds);
         }
 
         private void LoadSecondsComboBox()
@@ -95,17 +95,17 @@ namespace BarcodeScannerWPF
             {
                 if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubName) != _txtClubName.Text)
                     RegistryHelper.WriteRegKey(RegistryHelper.RegKey.ClubName, _txtClubName.Text);
-                if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubNumber) != _txtClubNumber.Text)
-                    RegistryHelper.WriteRegKey(RegistryHelper.RegKey.ClubNumber, _txtClubNumber.Text);
+                if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubNum) != _txtClubNumber.Text)
+                    RegistryHelper.WriteRegKey(RegistryHelper.RegKey.ClubNum, _txtClubNumber.Text);
 
                 // Compared ignoring case, so a stored "true" is not rewritten as the "True" that
                 // the nullable bool formats to.
-                if (!RegistryHelper.ReadRegKey(RegistryHelper.RegKey.EnableDoorAccess).Equals(_cbEnableDoorAccess.IsChecked.ToString(), StringComparison.InvariantCultureIgnoreCase))
-                    RegistryHelper.WriteRegKey(RegistryHelper.RegKey.EnableDoorAccess, _cbEnableDoorAccess.IsChecked.ToString());
+                if (!RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessEnabled).Equals(_cbEnableDoorAccess.IsChecked.ToString(), StringComparison.InvariantCultureIgnoreCase))
+                    RegistryHelper.WriteRegKey(RegistryHelper.RegKey.DoorAccessEnabled, _cbEnableDoorAccess.IsChecked.ToString());
                 if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessComPort) != _cmbComPort.Text)
                     RegistryHelper.WriteRegKey(RegistryHelper.RegKey.DoorAccessComPort, _cmbComPort.Text);
-                if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessSeconds) != _cmbDoorTime.Text)
-                    RegistryHelper.WriteRegKey(RegistryHelper.RegKey.DoorAccessSeconds, _cmbDoorTime.Text);
+                if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessOpenSeconds) != _cmbDoorTime.Text)
+                    RegistryHelper.WriteRegKey(RegistryHelper.RegKey.DoorAccessOpenSeconds, _cmbDoorTime.Text);
 
                 // Clearing the flag stops Window_Closing from prompting again when the window
                 // closes after a save.

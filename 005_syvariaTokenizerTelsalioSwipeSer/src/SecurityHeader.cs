@@ -42,7 +42,7 @@ namespace syvaria.Tokenizer.TelsalioSwipeService
 
         public UsernameToken()
         {
-            string _UserName = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.Name);
+            string _UserName = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.User);
         }
 
     }

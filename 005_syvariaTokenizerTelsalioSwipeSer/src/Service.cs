@@ -74,7 +74,7 @@ namespace syvaria.Tokenizer.TelsalioSwipeService
 
             initDeviceWatchers();
 
-            RegistryHelper.RegistryWatcher(ref _bRegistrywatcherStarted, RegistryHelper.RegKey.IGRunCardSwipe, startCardRead);
+            RegistryHelper.RegistryWatcher(ref _bRegistrywatcherStarted, RegistryHelper.RegKey.InitiateCCReadDT, startCardRead);
         }
 
         /// <summary>
@@ -1009,16 +1009,16 @@ namespace syvaria.Tokenizer.TelsalioSwipeService
 
             // Facility ID
             string strFacilityID = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FacilityID);
-            string strFacilityAuthCode = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FacilityAuthCode);
-            string strServiceThumbprint = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ServiceThumbprint);
+            string strFacilityAuthCode = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FacilityCode);
+            string strServiceThumbprint = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FacilityKey);
             string strArchivePostalCode = string.Empty;
 
-            string strArchivePostalCodeRegistry = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.UseArchivePostalCode);
+            string strArchivePostalCodeRegistry = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.MultipleCreditCardReader);
             strArchivePostalCodeRegistry = strArchivePostalCodeRegistry == null ? string.Empty : strArchivePostalCodeRegistry.ToLower();
 
             // If configured for, get the zip code for cashDrawer and send it to the service
             if (strArchivePostalCodeRegistry == "true")
-                strArchivePostalCode = SharedLibrary.CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.PostalCode));
+                strArchivePostalCode = SharedLibrary.CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubCashDrawerID));
 
             if (!string.IsNullOrWhiteSpace(strFacilityAuthCode) && !string.IsNullOrWhiteSpace(strFacilityID))
             {
@@ -1050,8 +1050,8 @@ namespace syvaria.Tokenizer.TelsalioSwipeService
             string _TokenizerURL = "https://tokenizer.paygateway.example/";
             string _TokenizerFilePath = "Gateway/CCSwiperWCFService/CCSwiper.svc";
 
-            string _Tokenizer =SharedLibrary.RegistryHelper.ReadRegKey(SharedLibrary.RegistryHelper.RegKey.TokenizerServer);
-            string _SubInstance = SharedLibrary.RegistryHelper.ReadRegKey(SharedLibrary.RegistryHelper.RegKey.SubInstance);
+            string _Tokenizer =SharedLibrary.RegistryHelper.ReadRegKey(SharedLibrary.RegistryHelper.RegKey.Mode);
+            string _SubInstance = SharedLibrary.RegistryHelper.ReadRegKey(SharedLibrary.RegistryHelper.RegKey.CCType);
             if (!string.IsNullOrWhiteSpace(_Tokenizer))
                 switch (_Tokenizer.ToLower())
                 {

@@ -64,7 +64,7 @@ namespace CashDrawerService
                     AuthRequest autr = new AuthRequest
                     {
                         ClubNumber = ClubNumber,
-                        SecretKey = SharedLibrary.CommonFunctions.DecryptQueryString(SharedLibrary.RegistryHelper.ReadRegKey(SharedLibrary.RegistryHelper.RegKey.IGO360_RK, null), false)
+                        SecretKey = SharedLibrary.CommonFunctions.DecryptQueryString(SharedLibrary.RegistryHelper.ReadRegKey(SharedLibrary.RegistryHelper.RegKey.SecretKey, null), false)
                     };
 
 
@@ -147,7 +147,7 @@ namespace CashDrawerService
                     AuthRequest aur = new AuthRequest
                     {
                         ClubNumber = ClubNumber,
-                        SecretKey = SharedLibrary.CommonFunctions.DecryptQueryString(SharedLibrary.RegistryHelper.ReadRegKey(SharedLibrary.RegistryHelper.RegKey.IGO360_RK, null), false)
+                        SecretKey = SharedLibrary.CommonFunctions.DecryptQueryString(SharedLibrary.RegistryHelper.ReadRegKey(SharedLibrary.RegistryHelper.RegKey.SecretKey, null), false)
                     };
 
 

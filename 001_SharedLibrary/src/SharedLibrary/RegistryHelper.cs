@@ -56,7 +56,8 @@ namespace SharedLibrary
             SignaturePad,
             SignaturePadControl,
             SignaturePadDots,
-            SignaturePadSigningData
+            SignaturePadSigningData,
+            IGo360Folder
         }
 
         public static RegistryKey GetLocalMachineRK()
@@ -79,7 +80,8 @@ namespace SharedLibrary
                 {
                     if (key != null)
                     {
-                        string res = (string)key.GetValue(regKey.ToString().ToUpper());
+                        string name = Array.Find(key.GetValueNames(), n => string.Equals(n, regKey.ToString(), StringComparison.OrdinalIgnoreCase));
+                        string res = (string)key.GetValue(name ?? regKey.ToString().ToUpper());
                         logService.Info("[Method : ReadRegKey]         [" + regKey.ToString().ToUpper() + " : " + LogValue(regKey, res) + "]");
                         return res;
                     }

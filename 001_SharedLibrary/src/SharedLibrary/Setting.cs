@@ -34,7 +34,7 @@ namespace SharedLibrary
             }
 
         }
-        public static readonly string WindowsInstallpath = Path.GetPathRoot(Environment.SystemDirectory);
+        public static readonly string WindowsInstallpath = Path.GetPathRoot(Environment.SystemDirectory + Path.DirectorySeparatorChar);
         public static readonly bool Is64Bit = Environment.Is64BitOperatingSystem;
         public static readonly string RegistryPath = @"SOFTWARE\syvaRia\iGO360";
         public static readonly string RegistryWatcherPath = string.Format(@"SOFTWARE{0}\syvaRia\iGO360", Is64Bit ? @"\WOW6432Node" : string.Empty);

@@ -34,7 +34,7 @@ namespace CashDrawerAPI.Common.ReceiptPrinter
         {
             if (string.IsNullOrWhiteSpace(receiptData) == false || isTest == true)
             {
-                _printerName = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.PrinterName);
+                _printerName = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ReceiptPrinter);
 
                 if (String.IsNullOrEmpty(_printerName))
                     throw new Exception("Error: No printer set.");
@@ -61,11 +61,11 @@ namespace CashDrawerAPI.Common.ReceiptPrinter
                     receipt = new Receipt(receiptData);
                 }
 
-                var registerName = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RegisterName);
+                var registerName = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.CashDrawerName);
                 if (string.IsNullOrWhiteSpace(registerName) == false)
                     receipt.Register = registerName;
 
-                var footer = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.Footer);
+                var footer = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ReceiptFooter);
                 if (string.IsNullOrWhiteSpace(footer) == false)
                     receipt.Footer = footer;
 
