@@ -80,7 +80,9 @@ namespace SharedLibrary
                 {
                     if (key != null)
                     {
-                        string name = Array.Find(key.GetValueNames(), n => string.Equals(n, regKey.ToString(), StringComparison.OrdinalIgnoreCase));
+                        // The enum's own spelling (what WriteRegKey writes) first, else the name in any case.
+                        string[] names = key.GetValueNames();
+                        string name = Array.IndexOf(names, regKey.ToString()) >= 0 ? regKey.ToString() : Array.Find(names, n => string.Equals(n, regKey.ToString(), StringComparison.OrdinalIgnoreCase));
                         string res = (string)key.GetValue(name ?? regKey.ToString().ToUpper());
                         logService.Info("[Method : ReadRegKey]         [" + regKey.ToString().ToUpper() + " : " + LogValue(regKey, res) + "]");
                         return res;

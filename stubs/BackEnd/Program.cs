@@ -1,0 +1,191 @@
+/*
+ * Stand-in for the back end (the Utility WCF service). A console host, on 127.0.0.1 at the port
+ * given on its command line, of the operations that the parts call, through SharedLibrary's
+ * contracts. Its clubs, employees, members and items come from backend-data.json; each request's
+ * club number and secret key are checked against them, and a wrong pair gets an error and no
+ * data. What it is sent (attendance files, settings, check-ins) it keeps in the folder "received".
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.ServiceModel;
+using Newtonsoft.Json;
+using SharedLibrary.BackEndService;
+
+namespace BackEnd
+{
+    public class Club
+    {
+        public string ClubNumber, ClubName, SecretKey;
+        public bool MultipleCreditCardReader;
+        public long ClubCashDrawerID;
+        public EmployeesDetail[] Employees = new EmployeesDetail[0];
+        public CustomerDetail[] Customers = new CustomerDetail[0];
+        public Item[] Items = new Item[0];
+    }
+
+    public class Item : ItemsDetail
+    {
+        public string UPCCode { get; set; }
+    }
+
+    public class Data
+    {
+        public Club[] Clubs = new Club[0];
+    }
+
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
+    public class BackEndService : IBarcodeScanner, ICashDrawer
+    {
+        public const string AuthError = "Invalid club number or secret key.";
+        private readonly Data data;
+        private readonly string received;
+
+        public BackEndService(Data data, string received)
+        {
+            this.data = data;
+            this.received = received;
+            Directory.CreateDirectory(received);
+        }
+
+        private Club Authenticate(AuthRequest request)
+        {
+            return data.Clubs.FirstOrDefault(c => c.ClubNumber == request.ClubNumber && c.SecretKey == request.SecretKey);
+        }
+
+        private void Keep(string name, object sent)
+        {
+            lock (this)
+                File.AppendAllText(Path.Combine(received, name), JsonConvert.SerializeObject(sent) + Environment.NewLine);
+        }
+
+        private CustomerBarcodeResult Check(Club club, CustomerDetail customer, string barcode)
+        {
+            var result = new CustomerBarcodeResult { Barcode = barcode, Result = "Access Denied" };
+            if (customer == null)
+                result.Reason = "Invalid Barcode.";
+            else
+            {
+                result.CustomerName = customer.FirstName + " " + customer.LastName;
+                if (customer.StatusID == 12 || customer.StatusID == 16)
+                    result.Reason = "Terminated Member.";
+                else if (customer.MembershipPlanContractEndDate < DateTime.UtcNow)
+                    result.Reason = "Membership Expired.";
+                else if (customer.IsAllowAccess != 1)
+                    result.Reason = "Member's current status does not allow door access.";
+                else if (customer.ClubNumber != club.ClubNumber && !customer.IsTransferable)
+                    result.Reason = "Member's current membership does not allow reciprocity.";
+                else
+                {
+                    result.Result = "Access Granted";
+                    result.Reason = "N/A";
+                }
+            }
+            Keep("checkins.log", new { club.ClubNumber, result.Barcode, result.Result, result.Reason, DateTime.UtcNow });
+            return result;
+        }
+
+        private IEnumerable<CustomerDetail> AllCustomers => data.Clubs.SelectMany(c => c.Customers);
+
+        public CustomerDetailResponse GetCustomerDetailsByClubNumber(CustomerDetailRequest request)
+        {
+            Club club = Authenticate(request);
+            return club == null ? new CustomerDetailResponse { Error = AuthError }
+                : new CustomerDetailResponse { Customers = AllCustomers.Where(c => c.ClubNumber == club.ClubNumber || c.IsTransferable).ToArray() };
+        }
+
+        public CustomerBarcodeValidationResponse ValidateCustomerByBarcode(CustomerBarcodeValidationRequest request)
+        {
+            Club club = Authenticate(request);
+            return club == null ? new CustomerBarcodeValidationResponse { Error = AuthError }
+                : new CustomerBarcodeValidationResponse { Result = Check(club, AllCustomers.FirstOrDefault(c => c.Barcode == request.Barcode), request.Barcode) };
+        }
+
+        public CustomerFmdValidationResponse ValidateCustomerByFmd(CustomerFmdValidationRequest request)
+        {
+            Club club = Authenticate(request);
+            if (club == null)
+                return new CustomerFmdValidationResponse { Error = AuthError };
+            CustomerDetail customer = string.IsNullOrEmpty(request.RegistrationFmd) ? null : AllCustomers.FirstOrDefault(c => c.Fmd == request.RegistrationFmd);
+            return new CustomerFmdValidationResponse { Result = Check(club, customer, customer?.Barcode) };
+        }
+
+        public ItemsResponse GetItemDetailsByUPCCode(ItemsRequest request)
+        {
+            Club club = Authenticate(request);
+            if (club == null)
+                return new ItemsResponse { Error = AuthError };
+            Item item = club.Items.FirstOrDefault(i => i.UPCCode == request.UPCCode);
+            return new ItemsResponse { Items = new ItemsDetail[] { item ?? new ItemsDetail { Barcode = request.UPCCode, Result = "Access Denied", Reason = "Invalid Barcode." } } };
+        }
+
+        public CustomerAttendanceFileUploadResponse UploadAttendanceFile(CustomerAttendanceFileUploadRequest request)
+        {
+            Club club = Authenticate(request);
+            if (club == null)
+                return new CustomerAttendanceFileUploadResponse { Error = AuthError };
+            string folder = Path.Combine(received, "attendance", club.ClubNumber);
+            Directory.CreateDirectory(folder);
+            File.WriteAllBytes(Path.Combine(folder, DateTime.UtcNow.ToString("yyyyMMddHHmmssfff") + "_" + Path.GetFileName(request.FileName)), request.Bytes ?? new byte[0]);
+            return new CustomerAttendanceFileUploadResponse { Error = "File Uploaded", IsFileUploaded = true };
+        }
+
+        public UtilitySettingResponse UpdateClub360UtilitySettings(UtilitySettingRequest request)
+        {
+            Club club = Authenticate(request);
+            if (club == null)
+                return new UtilitySettingResponse { Error = AuthError };
+            Keep("settings.log", request);
+            return new UtilitySettingResponse { ClubCashDrawerID = club.ClubCashDrawerID, MultipleCreditCardReader = club.MultipleCreditCardReader };
+        }
+
+        public EmployeesResponse GetAllUserPermissionRequest(AuthRequest request)
+        {
+            Club club = Authenticate(request);
+            return club == null ? new EmployeesResponse { Error = AuthError } : new EmployeesResponse { Employees = club.Employees };
+        }
+
+        public UtilitySettingResponse GetMultipleCreditCardReader(AuthRequest request)
+        {
+            Club club = Authenticate(request);
+            return club == null ? new UtilitySettingResponse { Error = AuthError }
+                : new UtilitySettingResponse { ClubCashDrawerID = club.ClubCashDrawerID, MultipleCreditCardReader = club.MultipleCreditCardReader };
+        }
+
+        public UtilitySettingResponse UpdateUserPermissionRequest(EmployeesDetailRequest request)
+        {
+            Club club = Authenticate(request);
+            if (club == null)
+                return new UtilitySettingResponse { Error = AuthError };
+            Keep("drawers.log", request);
+            return new UtilitySettingResponse { ClubCashDrawerID = club.ClubCashDrawerID, MultipleCreditCardReader = club.MultipleCreditCardReader };
+        }
+    }
+
+    public static class Program
+    {
+        /// <summary>Hosts the service; returned host serves until closed.</summary>
+        public static ServiceHost Start(int port, string dataFile, string received)
+        {
+            var service = new BackEndService(JsonConvert.DeserializeObject<Data>(File.ReadAllText(dataFile)), received);
+            var host = new ServiceHost(service, new Uri("http://127.0.0.1:" + port + "/Utility/scanner.svc"));
+            var binding = new BasicHttpBinding { MaxReceivedMessageSize = int.MaxValue };
+            host.AddServiceEndpoint(typeof(IBarcodeScanner), binding, "");
+            host.AddServiceEndpoint(typeof(ICashDrawer), binding, "");
+            host.Open();
+            return host;
+        }
+
+        public static void Main(string[] args)
+        {
+            string here = AppDomain.CurrentDomain.BaseDirectory;
+            int port = args.Length > 0 ? int.Parse(args[0]) : 8733;
+            using (Start(port, args.Length > 1 ? args[1] : Path.Combine(here, "backend-data.json"), args.Length > 2 ? args[2] : Path.Combine(here, "received")))
+            {
+                Console.WriteLine("Back end on http://127.0.0.1:" + port + "/Utility/scanner.svc");
+                System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
+            }
+        }
+    }
+}
