@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
-using System.Data;
 using System.Diagnostics;
 using System.ServiceProcess;
 using System.Reflection;

@@ -17,6 +17,7 @@ namespace System.Management
     {
         public WqlEventQuery(string queryOrEventClassName) { QueryString = queryOrEventClassName; }
         public string QueryString { get; }
+        public TimeSpan GroupWithinInterval { get; set; }
     }
 
     public class PropertyData
