@@ -68,6 +68,7 @@ namespace BarcodeScannerWPF
         {
             try
             {
+                InitializeComponent();
                 InitializeComponent(true);
                 if (CommonFunctions.IsSignedIn())
                 {
@@ -260,7 +261,7 @@ namespace BarcodeScannerWPF
                     var PathToDataFiles = Job.PathToDataFiles();
                     var ImportFile_Directory = PathToDataFiles + ConfigurationManager.AppSettings["ImportFile_Directory"].ToString();
                     var FileName = ConfigurationManager.AppSettings["FileName"].ToString();
-                    var m_table = Job.GetDataTableFromCsv(ImportFile_Directory + FileName);
+                    var m_table = Job.GetDataTableFromCsv(ImportFile_Directory + FileName, null);
 
                     if (m_table != null)
                     {
@@ -726,6 +727,11 @@ namespace BarcodeScannerWPF
         private void MenuItemSettings_Click(object sender, RoutedEventArgs e)
         {
             CommonFunctions.LaunchOrBringToFront();
+        }
+
+        private void MenuItemDoorAccess_Click(object sender, RoutedEventArgs e)
+        {
+            new SettingsWindow { Owner = this }.ShowDialog();
         }
 
         private void MenuItemExit_Click(object sender, System.Windows.RoutedEventArgs e)

@@ -1,15 +1,20 @@
 /*
  * Stand-in for the back end (the Utility WCF service). A console host, on 127.0.0.1 at the port
  * given on its command line, of the operations that the parts call, through SharedLibrary's
- * contracts. Its clubs, employees, members and items come from backend-data.json; each request's
+ * contracts. Its clubs, employees, members (of every club: the scanner applies reciprocity itself)
+ * and items come from backend-data.json; each request's
  * club number and secret key are checked against them, and a wrong pair gets an error and no
  * data. What it is sent (attendance files, settings, check-ins) it keeps in the folder "received".
+ * Beside the service it answers the site's root (the programs' internet check) and
+ * /<folder>/Version.txt (the newest program version, from the data file).
  */
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.ServiceModel;
+using System.Text;
 using Newtonsoft.Json;
 using SharedLibrary.BackEndService;
 
@@ -32,6 +37,7 @@ namespace BackEnd
 
     public class Data
     {
+        public string Version = "1.0.0";
         public Club[] Clubs = new Club[0];
     }
 
@@ -92,7 +98,7 @@ namespace BackEnd
         {
             Club club = Authenticate(request);
             return club == null ? new CustomerDetailResponse { Error = AuthError }
-                : new CustomerDetailResponse { Customers = AllCustomers.Where(c => c.ClubNumber == club.ClubNumber || c.IsTransferable).ToArray() };
+                : new CustomerDetailResponse { Customers = AllCustomers.ToArray() };
         }
 
         public CustomerBarcodeValidationResponse ValidateCustomerByBarcode(CustomerBarcodeValidationRequest request)
@@ -168,13 +174,34 @@ namespace BackEnd
         /// <summary>Hosts the service; returned host serves until closed.</summary>
         public static ServiceHost Start(int port, string dataFile, string received)
         {
-            var service = new BackEndService(JsonConvert.DeserializeObject<Data>(File.ReadAllText(dataFile)), received);
+            var data = JsonConvert.DeserializeObject<Data>(File.ReadAllText(dataFile));
+            var site = new HttpListener();
+            site.Prefixes.Add("http://+:" + port + "/");
+            site.Start();
+            site.BeginGetContext(Serve, Tuple.Create(site, data));
+            var service = new BackEndService(data, received);
             var host = new ServiceHost(service, new Uri("http://127.0.0.1:" + port + "/Utility/scanner.svc"));
             var binding = new BasicHttpBinding { MaxReceivedMessageSize = int.MaxValue };
             host.AddServiceEndpoint(typeof(IBarcodeScanner), binding, "");
             host.AddServiceEndpoint(typeof(ICashDrawer), binding, "");
             host.Open();
             return host;
+        }
+
+        private static void Serve(IAsyncResult result)
+        {
+            var state = (Tuple<HttpListener, Data>)result.AsyncState;
+            HttpListenerContext context;
+            try { context = state.Item1.EndGetContext(result); }
+            catch (Exception) { return; }
+            state.Item1.BeginGetContext(Serve, state);
+
+            string path = context.Request.Url.AbsolutePath;
+            byte[] body = Encoding.UTF8.GetBytes(path == "/" ? "Back end" : path.EndsWith("/Version.txt") ? state.Item2.Version : "Not found");
+            context.Response.StatusCode = path == "/" || path.EndsWith("/Version.txt") ? 200 : 404;
+            if (context.Request.HttpMethod != "HEAD")
+                context.Response.OutputStream.Write(body, 0, body.Length);
+            context.Response.Close();
         }
 
         public static void Main(string[] args)

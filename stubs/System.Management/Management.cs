@@ -78,10 +78,10 @@ namespace System.Management
             using (var key = hklm.OpenSubKey(keyPath))
             {
                 if (key == null) return null;
-                foreach (var name in key.GetValueNames())
-                    if (string.Equals(name, valueName, StringComparison.OrdinalIgnoreCase))
-                        return Convert.ToString(key.GetValue(name));
-                return null;
+                // the name as asked first, else in any case, as RegistryHelper.ReadRegKey reads it
+                string[] names = key.GetValueNames();
+                string name = Array.IndexOf(names, valueName) >= 0 ? valueName : Array.Find(names, n => string.Equals(n, valueName, StringComparison.OrdinalIgnoreCase));
+                return name == null ? null : Convert.ToString(key.GetValue(name));
             }
         }
 

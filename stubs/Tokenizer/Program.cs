@@ -1,6 +1,6 @@
 /*
  * Stand-in for the card tokenizer (the CCSwiper WCF service). A console host of SendCardSwipe on
- * 127.0.0.1 (port from the command line, plain HTTP; tls.sh puts TLS and the tokenizer's host
+ * 127.0.0.1 (port from the command line, plain HTTP; stubs/tls.sh puts TLS and the tokenizer's host
  * names in front of it). It keeps each swipe it receives in received/swipes.log and answers from
  * it: a failure when the facility fields or the card data are missing, else success with the last
  * four digits of the card number that track 2 carries.

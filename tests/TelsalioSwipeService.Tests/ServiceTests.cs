@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -27,10 +26,7 @@ namespace Tests
 
         public RunningService()
         {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Program.sln"))) root = Path.GetDirectoryName(root.TrimEnd('/'));
-            var tls = Process.Start(new ProcessStartInfo("bash", Path.Combine(root, "stubs/Tokenizer/tls.sh") + " tokenizer-staging.paygateway.example 127.0.0.1 18744") { UseShellExecute = false });
-            tls.WaitForExit();
+            HostName.Serve("tokenizer-staging.paygateway.example", "127.0.0.1", 18744);
             tokenizer = Tokenizer.Program.Start(18744, Received);
 
             MTSCRANET.MTSCRA.DropFolder = Path.Combine(Received, "reader");

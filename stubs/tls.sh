@@ -2,7 +2,7 @@
 # Puts a host name of this project's servers on this machine: maps HOST to IP (a loopback address)
 # in /etc/hosts and terminates TLS for it on IP:443 with a throwaway certificate, handing the plain
 # HTTP on to 127.0.0.1:PORT. The certificate's own authority is made trusted by Mono (cert-sync).
-# Usage (as root): stubs/Tokenizer/tls.sh HOST IP PORT        e.g. tokenizer-staging.paygateway.example 127.0.0.1 8744
+# Usage (as root): stubs/tls.sh HOST IP PORT        e.g. tokenizer-staging.paygateway.example 127.0.0.1 8744
 set -euo pipefail
 host=$1 ip=$2 port=$3
 command -v socat >/dev/null || { apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq socat >/dev/null; }

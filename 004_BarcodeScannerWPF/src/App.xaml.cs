@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace BarcodeScannerWPF
+{
+    public partial class App : Application
+    {
+    }
+}
