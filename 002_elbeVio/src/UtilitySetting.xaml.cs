@@ -6,6 +6,7 @@ using SharedLibrary.BackEndService;
 using SharedLibrary.Log4Net;
 using SharedLibrary.Types;
 using SharedLibrary.Types.FingerPrint;
+using syvaria.Tokenizer.TelsalioSwipeService;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -24,6 +25,7 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using Application = System.Windows.Application;
 using MessageBox = System.Windows.MessageBox;
+using Response = SharedLibrary.Types.Response;
 
 namespace elbeVio
 {

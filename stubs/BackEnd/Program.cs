@@ -5,8 +5,10 @@
  * and items come from backend-data.json; each request's
  * club number and secret key are checked against them, and a wrong pair gets an error and no
  * data. What it is sent (attendance files, settings, check-ins) it keeps in the folder "received".
- * Beside the service it answers the site's root (the programs' internet check) and
- * /<folder>/Version.txt (the newest program version, from the data file).
+ * Beside the service it answers the site's root (the programs' internet check),
+ * /<folder>/Version.txt (the newest program version, from the data file) and, standing in for the
+ * sign-in service, POST /oauth2/token: a user of the data file who gives the right e-mail and
+ * password (TokenRequest.Client's id and secret) gets a token for the club, others are refused.
  */
 using System;
 using System.Collections.Generic;
@@ -17,17 +19,25 @@ using System.ServiceModel;
 using System.Text;
 using Newtonsoft.Json;
 using SharedLibrary.BackEndService;
+using SharedLibrary.Types.oAuth2;
 
 namespace BackEnd
 {
     public class Club
     {
-        public string ClubNumber, ClubName, SecretKey;
+        public string ClubNumber, ClubName, SecretKey, Instance, FacilityID, FacilityAuthCode;
         public bool MultipleCreditCardReader;
         public long ClubCashDrawerID;
         public EmployeesDetail[] Employees = new EmployeesDetail[0];
         public CustomerDetail[] Customers = new CustomerDetail[0];
         public Item[] Items = new Item[0];
+        public SignInUser[] Users = new SignInUser[0];
+    }
+
+    public class SignInUser
+    {
+        public long UserID;
+        public string Email, Password;
     }
 
     public class Item : ItemsDetail
@@ -184,6 +194,7 @@ namespace BackEnd
             var binding = new BasicHttpBinding { MaxReceivedMessageSize = int.MaxValue };
             host.AddServiceEndpoint(typeof(IBarcodeScanner), binding, "");
             host.AddServiceEndpoint(typeof(ICashDrawer), binding, "");
+            host.Closed += (sender, e) => site.Close();
             host.Open();
             return host;
         }
@@ -197,10 +208,40 @@ namespace BackEnd
             state.Item1.BeginGetContext(Serve, state);
 
             string path = context.Request.Url.AbsolutePath;
+            if (path == "/oauth2/token" && context.Request.HttpMethod == "POST")
+            {
+                SignIn(context, state.Item2);
+                return;
+            }
             byte[] body = Encoding.UTF8.GetBytes(path == "/" ? "Back end" : path.EndsWith("/Version.txt") ? state.Item2.Version : "Not found");
             context.Response.StatusCode = path == "/" || path.EndsWith("/Version.txt") ? 200 : 404;
             if (context.Request.HttpMethod != "HEAD")
                 context.Response.OutputStream.Write(body, 0, body.Length);
+            context.Response.Close();
+        }
+
+        private static void SignIn(HttpListenerContext context, Data data)
+        {
+            TokenRequest request;
+            using (var reader = new StreamReader(context.Request.InputStream))
+                request = JsonConvert.DeserializeObject<TokenRequest>(reader.ReadToEnd());
+            var found = data.Clubs.SelectMany(c => c.Users.Select(u => new { club = c, user = u }))
+                .FirstOrDefault(f => request?.grant_type == "password" && f.user.Email == request.Client?.client_id && f.user.Password == request.Client?.client_secret);
+
+            Status status = found == null ? new Status(false, false, "Invalid e-mail or password.", null)
+                : new Status(true, true, null, new Token(found.club.SecretKey, Guid.NewGuid().ToString("N"), 3600)
+                {
+                    user = new User
+                    {
+                        UserID = found.user.UserID, UserLoginEmail = found.user.Email, ClubID = long.Parse(found.club.ClubNumber),
+                        ClubNumber = found.club.ClubNumber, ClubName = found.club.ClubName, Instance = found.club.Instance,
+                        FacilityID = found.club.FacilityID, FacilityAuthCode = found.club.FacilityAuthCode
+                    }
+                });
+            byte[] body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(status));
+            context.Response.StatusCode = found == null ? 401 : 200;
+            context.Response.ContentType = "application/json";
+            context.Response.OutputStream.Write(body, 0, body.Length);
             context.Response.Close();
         }
 

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace elbeVio
+{
+    public partial class App : Application
+    {
+    }
+}
