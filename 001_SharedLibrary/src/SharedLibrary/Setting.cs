@@ -43,11 +43,11 @@ namespace SharedLibrary
         public static readonly string WebsitePhyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\CashDrawer";
         public static readonly string PermissionFile = "UserPermissionFile.igo";
         public static readonly string CashDrawerPermissionFilePath = System.Web.HttpContext.Current != null ? 
-                (HttpContext.Current.Server.MapPath("~") + Setting.PermissionFile).Replace(@"\CashDrawer", "") : Setting.ExeShortcutPath + Setting.PermissionFile;
+                (HttpContext.Current.Server.MapPath("~") + Setting.PermissionFile).Replace(Path.DirectorySeparatorChar + "CashDrawer", "") : Setting.ExeShortcutPath + Setting.PermissionFile;
         public static readonly string WebsiteName = "CashDrawer";
         public static readonly string ReportPath = @"./Common/ReceiptPrinter/Receipt.rdlc";
         public static readonly string FingerPrintFmdFile = "Fmd.igo";
-        public static readonly string FingerPrintFmdFilePath = System.Web.HttpContext.Current != null ? (HttpContext.Current.Server.MapPath("~") + Setting.FingerPrintFmdFile).Replace(@"\CashDrawer", "") : Setting.ExeShortcutPath + Setting.FingerPrintFmdFile;
+        public static readonly string FingerPrintFmdFilePath = System.Web.HttpContext.Current != null ? (HttpContext.Current.Server.MapPath("~") + Setting.FingerPrintFmdFile).Replace(Path.DirectorySeparatorChar + "CashDrawer", "") : Setting.ExeShortcutPath + Setting.FingerPrintFmdFile;
 
     }
 }

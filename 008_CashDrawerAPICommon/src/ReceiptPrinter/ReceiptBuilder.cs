@@ -152,8 +152,9 @@ namespace CashDrawerAPI.Common.ReceiptPrinter
             printDocument.PrintPage += new PrintPageEventHandler(
                 delegate (object sender, PrintPageEventArgs e)
                 {
-                    int pwidth = (int)Math.Floor(printDocument.OriginAtMargins ? (float)e.MarginBounds.Width : (e.PageSettings.Landscape ? e.PageSettings.PrintableArea.Height : e.PageSettings.PrintableArea.Width)); //figures out the pagewidth
-                    int pHeight = (int)Math.Floor(printDocument.OriginAtMargins ? (float)e.MarginBounds.Height : (e.PageSettings.Landscape ? e.PageSettings.PrintableArea.Width : e.PageSettings.PrintableArea.Height));//figures out the page height
+                    RectangleF printableArea = e.PageSettings.PrintableArea.IsEmpty ? e.PageBounds : e.PageSettings.PrintableArea; // Mono's printing leaves PrintableArea empty
+                    int pwidth = (int)Math.Floor(printDocument.OriginAtMargins ? (float)e.MarginBounds.Width : (e.PageSettings.Landscape ? printableArea.Height : printableArea.Width)); //figures out the pagewidth
+                    int pHeight = (int)Math.Floor(printDocument.OriginAtMargins ? (float)e.MarginBounds.Height : (e.PageSettings.Landscape ? printableArea.Width : printableArea.Height));//figures out the page height
                     Metafile pageImage = new
                        Metafile(streams[currentPageIndex]);
 
