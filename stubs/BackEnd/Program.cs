@@ -102,6 +102,11 @@ namespace BackEnd
             return result;
         }
 
+        private static UtilitySettingResponse ReaderSettings(Club club)
+        {
+            return new UtilitySettingResponse { ClubCashDrawerID = club.ClubCashDrawerID, MultipleCreditCardReader = club.MultipleCreditCardReader };
+        }
+
         private IEnumerable<CustomerDetail> AllCustomers => data.Clubs.SelectMany(c => c.Customers);
 
         public CustomerDetailResponse GetCustomerDetailsByClubNumber(CustomerDetailRequest request)
@@ -153,7 +158,7 @@ namespace BackEnd
             if (club == null)
                 return new UtilitySettingResponse { Error = AuthError };
             Keep("settings.log", request);
-            return new UtilitySettingResponse { ClubCashDrawerID = club.ClubCashDrawerID, MultipleCreditCardReader = club.MultipleCreditCardReader };
+            return ReaderSettings(club);
         }
 
         public EmployeesResponse GetAllUserPermissionRequest(AuthRequest request)
@@ -166,7 +171,7 @@ namespace BackEnd
         {
             Club club = Authenticate(request);
             return club == null ? new UtilitySettingResponse { Error = AuthError }
-                : new UtilitySettingResponse { ClubCashDrawerID = club.ClubCashDrawerID, MultipleCreditCardReader = club.MultipleCreditCardReader };
+                : ReaderSettings(club);
         }
 
         public UtilitySettingResponse UpdateUserPermissionRequest(EmployeesDetailRequest request)
@@ -175,7 +180,7 @@ namespace BackEnd
             if (club == null)
                 return new UtilitySettingResponse { Error = AuthError };
             Keep("drawers.log", request);
-            return new UtilitySettingResponse { ClubCashDrawerID = club.ClubCashDrawerID, MultipleCreditCardReader = club.MultipleCreditCardReader };
+            return ReaderSettings(club);
         }
     }
 

@@ -24,8 +24,7 @@ namespace Tests
 
         public Site()
         {
-            Root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(Root, "Program.sln"))) Root = Path.GetDirectoryName(Root.TrimEnd('/'));
+            Root = HostName.Root();
             File.WriteAllText(Path.Combine(Root, "install", "UserPermissionFile.igo"), Employee + "," + CommonFunctions.EncryptQueryString("1") + ",x,y\n");
             server = Process.Start(new ProcessStartInfo("mono", Path.Combine(Root, "stubs/xsp/bin/Debug/xsp.exe") + " --root " + Path.Combine(Root, "install", "CashDrawer") + " --address 127.0.0.1 --port 18080") { UseShellExecute = false });
             for (int i = 0; i < 100; i++)
