@@ -6,10 +6,12 @@ namespace elbeVio
 {
     /// <summary>
     /// The sign-in window: on success it keeps the user's values and opens the Utility Setting
-    /// window; otherwise it says why and stays.
+    /// window; otherwise it says why and stays. Closed without a sign-in, it ends the program.
     /// </summary>
     public partial class Login : Window
     {
+        private bool _bSignedIn;
+
         public Login(string message)
         {
             InitializeComponent();
@@ -34,6 +36,7 @@ namespace elbeVio
                 }
 
                 SignIn.Save(status.Token);
+                _bSignedIn = true;
                 new UtilitySetting().Show();
                 Close();
             }
@@ -41,6 +44,13 @@ namespace elbeVio
             {
                 _lblMessage.Text = "Sign in failed: " + ex.Message;
             }
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            base.OnClosed(e);
+            if (!_bSignedIn)
+                Application.Current.Shutdown();
         }
     }
 }

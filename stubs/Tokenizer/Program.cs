@@ -9,6 +9,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
+using System.ServiceModel.Dispatcher;
 using System.Text;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
@@ -71,9 +72,11 @@ namespace Tokenizer
         {
             var host = new ServiceHost(new CCSwiper(received), new Uri("http://127.0.0.1:" + port + "/"));
             var binding = new BasicHttpBinding { MaxReceivedMessageSize = int.MaxValue };
-            host.AddServiceEndpoint(typeof(ICCSwiperService), binding, "Gateway/CCSwiperWCFService/CCSwiper.svc");
-            host.AddServiceEndpoint(typeof(ICCSwiperService), binding, "Export/CCSwiperWCFService/CCSwiper.svc");
+            host.AddServiceEndpoint(typeof(ICCSwiperService), binding, "");
             host.Open();
+            // one endpoint for both paths (Gateway/ and Export/): Mono's listener serves only one path a port
+            foreach (ChannelDispatcher dispatcher in host.ChannelDispatchers)
+                dispatcher.Endpoints[0].AddressFilter = new MatchAllMessageFilter();
             return host;
         }
 

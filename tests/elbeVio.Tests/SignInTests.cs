@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using elbeVio;
 using SharedLibrary;
+using syvaria.Tokenizer.TelsalioSwipeService;
 using Xunit;
 
 namespace Tests
@@ -15,6 +16,7 @@ namespace Tests
             Registry.SignIn("", "", "http://127.0.0.1:18733/Utility/scanner.svc");
             foreach (string name in new[] { "RToken", "User", "InstanceName", "ClubCashDrawerID" })
                 Registry.Set(name, null);
+            Registry.Set("FacilityKey", "q83vEjRWeJASNFZ4kBI0VniQEjRWeJAS");
         }
 
         public void Dispose() { backEnd.Close(); }
@@ -32,7 +34,9 @@ namespace Tests
             Assert.Equal("1001", RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubNum));
             Assert.Equal("Riverside Fitness", RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubName));
             Assert.Equal("riverside", RegistryHelper.ReadRegKey(RegistryHelper.RegKey.InstanceName));
-            Assert.Equal("F-1001", RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FacilityID));
+            string facilityKey = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FacilityKey);
+            Assert.Equal("F-1001", Encryption.Decrypt(facilityKey, RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FacilityID)));
+            Assert.Equal("AUTH-1001", Encryption.Decrypt(facilityKey, RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FacilityCode)));
             Assert.Equal("0", RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubCashDrawerID));
 
             // A drawer the club already has is kept.
