@@ -1,23 +1,28 @@
 /*
  * Stand-in for the back end (the Utility WCF service). A console host, on 127.0.0.1 at the port
  * given on its command line, of the operations that the parts call, through SharedLibrary's
- * contracts. Its clubs, employees, members (of every club: the scanner applies reciprocity itself)
- * and items come from backend-data.json; each request's
+ * contracts. Its clubs, employees, members (of every club: the scanner applies reciprocity itself),
+ * items (their Barcode is the UPC) and cash drawers come from backend-data.json; each request's
  * club number and secret key are checked against them, and a wrong pair gets an error and no
- * data. What it is sent (attendance files, settings, check-ins) it keeps in the folder "received".
+ * data. What it is sent (attendance files, settings, check-ins) it keeps in the folder "received";
+ * a drawer it is sent is registered for the club for the run (a new one gets the club's next id, a
+ * name that another drawer of the club has is answered -1).
  * Beside the service it answers the site's root (the programs' internet check),
  * /<folder>/Version.txt (the newest program version, from the data file) and, standing in for the
  * sign-in service, POST /oauth2/token: a user of the data file who gives the right e-mail and
- * password (TokenRequest.Client's id and secret) gets a token for the club, others are refused.
+ * password (TokenRequest.Client's id and secret) gets a token for the club, its facility id and code
+ * encrypted under this machine's FacilityKey (the registry value stubs/settings.sh writes); others are refused.
  */
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography;
 using System.ServiceModel;
 using System.Text;
 using Newtonsoft.Json;
+using SharedLibrary;
 using SharedLibrary.BackEndService;
 using SharedLibrary.Types.oAuth2;
 
@@ -30,7 +35,8 @@ namespace BackEnd
         public long ClubCashDrawerID;
         public EmployeesDetail[] Employees = new EmployeesDetail[0];
         public CustomerDetail[] Customers = new CustomerDetail[0];
-        public Item[] Items = new Item[0];
+        public ItemsDetail[] Items = new ItemsDetail[0];
+        public List<Drawer> Drawers = new List<Drawer>();
         public SignInUser[] Users = new SignInUser[0];
     }
 
@@ -40,9 +46,10 @@ namespace BackEnd
         public string Email, Password;
     }
 
-    public class Item : ItemsDetail
+    public class Drawer
     {
-        public string UPCCode { get; set; }
+        public long ClubDrawerID;
+        public string CashDrawerName;
     }
 
     public class Data
@@ -137,7 +144,7 @@ namespace BackEnd
             Club club = Authenticate(request);
             if (club == null)
                 return new ItemsResponse { Error = AuthError };
-            Item item = club.Items.FirstOrDefault(i => i.UPCCode == request.UPCCode);
+            ItemsDetail item = club.Items.FirstOrDefault(i => i.Barcode == request.UPCCode);
             return new ItemsResponse { Items = new ItemsDetail[] { item ?? new ItemsDetail { Barcode = request.UPCCode, Result = "Access Denied", Reason = "Invalid Barcode." } } };
         }
 
@@ -180,7 +187,22 @@ namespace BackEnd
             if (club == null)
                 return new UtilitySettingResponse { Error = AuthError };
             Keep("drawers.log", request);
-            return ReaderSettings(club);
+            UtilitySettingResponse response = ReaderSettings(club);
+            lock (club)
+            {
+                long.TryParse(request.ClubDrawerID, out long id);
+                Drawer drawer = club.Drawers.FirstOrDefault(d => id > 0 && d.ClubDrawerID == id);
+                if (club.Drawers.Any(d => d != drawer && string.Equals(d.CashDrawerName, request.CashDrawerName, StringComparison.OrdinalIgnoreCase)))
+                {
+                    response.ClubCashDrawerID = -1;
+                    return response;
+                }
+                if (drawer == null)
+                    club.Drawers.Add(drawer = new Drawer { ClubDrawerID = id > 0 ? id : club.Drawers.Select(d => d.ClubDrawerID).DefaultIfEmpty(0).Max() + 1 });
+                drawer.CashDrawerName = request.CashDrawerName;
+                response.ClubCashDrawerID = drawer.ClubDrawerID;
+            }
+            return response;
         }
     }
 
@@ -240,7 +262,7 @@ namespace BackEnd
                     {
                         UserID = found.user.UserID, UserLoginEmail = found.user.Email, ClubID = long.Parse(found.club.ClubNumber),
                         ClubNumber = found.club.ClubNumber, ClubName = found.club.ClubName, Instance = found.club.Instance,
-                        FacilityID = found.club.FacilityID, FacilityAuthCode = found.club.FacilityAuthCode
+                        FacilityID = ForFacility(found.club.FacilityID), FacilityAuthCode = ForFacility(found.club.FacilityAuthCode)
                     }
                 });
             byte[] body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(status));
@@ -248,6 +270,18 @@ namespace BackEnd
             context.Response.ContentType = "application/json";
             context.Response.OutputStream.Write(body, 0, body.Length);
             context.Response.Close();
+        }
+
+        /// <summary>Encrypts as the parts' Encryption.Decrypt reads back under this machine's FacilityKey.</summary>
+        private static string ForFacility(string text)
+        {
+            var key = new byte[16];
+            Array.Copy(new SHA256Managed().ComputeHash(Convert.FromBase64String(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FacilityKey) ?? "")), key, 16);
+            using (var des = new TripleDESCryptoServiceProvider { Key = key, IV = new byte[] { 0x00, 0x04, 0x30, 0x02, 0x11, 0x00, 0x00, 0x00 } })
+            {
+                byte[] plain = Encoding.Unicode.GetBytes(text);
+                return Convert.ToBase64String(des.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length));
+            }
         }
 
         public static void Main(string[] args)
