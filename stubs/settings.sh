@@ -4,7 +4,8 @@
 # ReadRegKey asks for them, each replacing the value of that name in any other case, as Windows
 # does. Values given as NAME=enc:TEXT are stored through CommonFunctions.EncryptQueryString, and
 # NAME=fac:TEXT as Encryption.Decrypt reads them back under FACILITYKEY (the key this run chooses,
-# or $FACILITY_KEY); NAME=VALUE arguments add to or replace the defaults.
+# or $FACILITY_KEY; encrypted by the back-end stand-in's ForFacility, so build Program.sln first);
+# NAME=VALUE arguments add to or replace the defaults.
 # Usage: stubs/settings.sh [INSTALL_DIR] [NAME=VALUE ...]   (run as root)
 set -euo pipefail
 dir=${1:-$(dirname "$0")/../install}; shift || true
@@ -34,19 +35,16 @@ values=(
 )
 code='var k = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry32).CreateSubKey(SharedLibrary.Setting.RegistryPath);
   Action<string, string> set = (n, v) => { foreach (var o in k.GetValueNames()) if (string.Equals(o, n, StringComparison.OrdinalIgnoreCase)) k.DeleteValue(o); k.SetValue(n, v); };'
-code+='Func<string, string> fac = t => { var key = new byte[16]; Array.Copy(new System.Security.Cryptography.SHA256Managed().ComputeHash(Convert.FromBase64String("'$facilitykey'")), key, 16);
-  var des = new System.Security.Cryptography.TripleDESCryptoServiceProvider { Key = key, IV = new byte[] { 0x00, 0x04, 0x30, 0x02, 0x11, 0x00, 0x00, 0x00 } };
-  var plain = System.Text.Encoding.Unicode.GetBytes(t); return Convert.ToBase64String(des.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length)); };'
 for v in "${values[@]}"; do
   name=${v%%=*}; value=${v#*=}
   value=${value//\\/\\\\}; value=${value//\"/\\\"}
   if [[ $value == fac:* ]]; then
-    code+="set(\"${name^^}\", fac(\"${value#fac:}\"));"
+    code+="set(\"${name^^}\", BackEnd.Program.ForFacility(\"${value#fac:}\"));"
   elif [[ $value == enc:* ]]; then
     code+="set(\"${name^^}\", SharedLibrary.CommonFunctions.EncryptQueryString(\"${value#enc:}\"));"
   else
     code+="set(\"${name^^}\", \"$value\");"
   fi
 done
-csharp -r:"$dir/SharedLibrary.dll" -e "$code k.Close();"
+csharp -r:"$dir/SharedLibrary.dll" -r:"$(dirname "$0")/BackEnd/bin/Debug/BackEnd.exe" -e "$code k.Close();"
 echo "settings written for club $(grep -o 'CLUBNUM=[^ ]*' <<<"${values[*]}" | tail -1)"

@@ -272,8 +272,9 @@ namespace BackEnd
             context.Response.Close();
         }
 
-        /// <summary>Encrypts as the parts' Encryption.Decrypt reads back under this machine's FacilityKey.</summary>
-        private static string ForFacility(string text)
+        /// <summary>Encrypts as the parts' Encryption.Decrypt reads back under this machine's FacilityKey
+        /// (also what stubs/settings.sh stores for its fac: values).</summary>
+        public static string ForFacility(string text)
         {
             var key = new byte[16];
             Array.Copy(new SHA256Managed().ComputeHash(Convert.FromBase64String(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FacilityKey) ?? "")), key, 16);

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Security.Cryptography;
 using System.ServiceModel;
 using System.Text;
 using System.Threading;
@@ -33,22 +32,12 @@ namespace Tests
             Registry.Set("Mode", "Local");
             Registry.Set("CCType", "");
             Registry.Set("FacilityKey", FacilityKey);
-            Registry.Set("FacilityID", Encrypt("F-1001"));
-            Registry.Set("FacilityCode", Encrypt("AUTH-1001"));
+            Registry.Set("FacilityID", BackEnd.Program.ForFacility("F-1001"));
+            Registry.Set("FacilityCode", BackEnd.Program.ForFacility("AUTH-1001"));
             Registry.Set("MultipleCreditCardReader", "False");
             Registry.Set("ClubCashDrawerID", CommonFunctions.EncryptQueryString("7"));
             Service = new Service();
             Service.StartCCSwipe();
-        }
-
-        /// <summary>Encrypts as Encryption.Decrypt reads back, under FacilityKey.</summary>
-        public static string Encrypt(string text)
-        {
-            byte[] key = new byte[16];
-            Array.Copy(new SHA256Managed().ComputeHash(Convert.FromBase64String(FacilityKey)), key, 16);
-            var des = new TripleDESCryptoServiceProvider { Key = key, IV = new byte[] { 0x00, 0x04, 0x30, 0x02, 0x11, 0x00, 0x00, 0x00 } };
-            byte[] plain = Encoding.Unicode.GetBytes(text);
-            return Convert.ToBase64String(des.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length));
         }
 
         public JObject[] Swipes()
@@ -83,7 +72,7 @@ namespace Tests
         {
             this.run = run;
             Registry.Set("MultipleCreditCardReader", "False");
-            Registry.Set("FacilityID", RunningService.Encrypt("F-1001"));
+            Registry.Set("FacilityID", BackEnd.Program.ForFacility("F-1001"));
             for (int i = 0; i < 100 && !Directory.Exists(MTSCRANET.MTSCRA.DropFolder); i++) Thread.Sleep(100);
         }
 
