@@ -19,6 +19,7 @@ namespace CashDrawerService
         public void RunAsConsole(string[] args)
         {
             OnStart(args);
+            Console.ReadLine();
             OnStop();
         }
         Timer ServiceTimerCallUserPermissionAccess = null;
@@ -83,7 +84,7 @@ namespace CashDrawerService
                             }
                             else
                             {
-                                using (RegistryKey newKey = key.CreateSubKey(string.Format(@"{0}\{1}", RegistryPath, RegKeyMultipleReaders), true))
+                                using (RegistryKey newKey = key.CreateSubKey(RegistryPath, true))
                                 {
                                     if (newKey != null)
                                     {
@@ -103,8 +104,9 @@ namespace CashDrawerService
                     }
                 }
             }
-            catch
+            catch (Exception e)
             {
+                logService.Error("[Method : OnStart]         [Exception " + e.Message + "]         [ StackTrace " + e.StackTrace + "]");
                 try
                 {
                     using (var key = SharedLibrary.RegistryHelper.GetLocalMachineRK().OpenSubKey(SharedLibrary.Setting.RegistryPath, true))
@@ -128,6 +130,8 @@ namespace CashDrawerService
 
         private void CallUserPermissionAccess(object state)
         {
+            if (IsCallUserPermissionAccess)
+                return;
             try
             {
                 string ClubNumber = string.Empty;
@@ -141,6 +145,7 @@ namespace CashDrawerService
                         }
                     }
                 }
+                IsCallUserPermissionAccess = true;
                 ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls12;
                 using (var client = CommonFunctionsWCF.GetCashDrawerEndPoint())
                 {
@@ -164,15 +169,17 @@ namespace CashDrawerService
                         // Try to create the directory.
                         Directory.CreateDirectory(targetPath);
                     }
-                    File.Delete(targetFilePath);
+                    string tempFilePath = targetFilePath + ".tmp";
+                    File.WriteAllText(tempFilePath, string.Empty);
                     for (int i = 0; i < emp.Employees.Length; i++)
                     {
-                        using (StreamWriter tw = File.AppendText(targetFilePath))
+                        using (StreamWriter tw = File.AppendText(tempFilePath))
                         {
                             tw.WriteLine(SharedLibrary.CommonFunctions.EncryptQueryString(Convert.ToString(emp.Employees[i].EmployeeID)) + "," + SharedLibrary.CommonFunctions.EncryptQueryString(Convert.ToString(emp.Employees[i].PermissionID)) + "," + SharedLibrary.CommonFunctions.EncryptQueryString(Convert.ToString(emp.Employees[i].UserFirstName)) + "," + SharedLibrary.CommonFunctions.EncryptQueryString(Convert.ToString(emp.Employees[i].UserLastName)));
                         }
                     }
-
+                    File.Delete(targetFilePath);
+                    File.Move(tempFilePath, targetFilePath);
                 }
             }
             catch (Exception ex)

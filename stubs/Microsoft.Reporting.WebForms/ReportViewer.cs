@@ -1,7 +1,8 @@
 /*
  * Stand-in for the ReportViewer renderer (Microsoft.Reporting.WebForms). A local report reads its
- * .rdlc for the page size and margins and renders its data sources as plain text lines: "PDF"
- * into a one-page PDF document, "Image" into one EMF page per call of the stream callback. The
+ * .rdlc for the page size and margins (a render's device info PageWidth and PageHeight, where
+ * given, take the page size's place) and renders its data sources as plain text lines: "PDF" into
+ * a one-page PDF document, "Image" into one EMF page per call of the stream callback. The
  * EMF pages carry the page's size only (the text is in the PDF): the code prints them as pages.
  */
 using System;
@@ -102,15 +103,17 @@ namespace Microsoft.Reporting.WebForms
             streams = new string[0];
             warnings = new Warning[0];
             ReportPageSettings page = GetDefaultPageSettings();
-            return Pdf(Lines(), page.PaperSize.Width * 72 / 100, page.PaperSize.Height * 72 / 100);
+            XElement device = XElement.Parse(deviceInfo);
+            return Pdf(Lines(), Inches(device, "PageWidth", page.PaperSize.Width) * 72 / 100, Inches(device, "PageHeight", page.PaperSize.Height) * 72 / 100);
         }
 
         public void Render(string format, string deviceInfo, CreateStreamCallback createStream, out Warning[] warnings)
         {
             warnings = new Warning[0];
             ReportPageSettings page = GetDefaultPageSettings();
+            XElement device = XElement.Parse(deviceInfo);
             Stream stream = createStream("Page1", "emf", null, "image/emf", false);
-            Emf(stream, page.PaperSize.Width, page.PaperSize.Height);
+            Emf(stream, Inches(device, "PageWidth", page.PaperSize.Width), Inches(device, "PageHeight", page.PaperSize.Height));
         }
 
         private static byte[] Pdf(List<string> lines, int width, int height)

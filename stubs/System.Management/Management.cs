@@ -99,12 +99,13 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> items;
         internal ManagementObjectCollection(List<ManagementObject> items) { this.items = items; }
         public int Count => items.Count;
         public IEnumerator GetEnumerator() => items.GetEnumerator();
+        public void Dispose() { }
     }
 
     public class ManagementObjectSearcher : IDisposable

@@ -77,6 +77,10 @@ namespace Tests
             Assert.True((bool)response["success"], (string)response["error"]);
             Site.WaitForJobs(before + 1);
             Assert.Equal(before + 1, Site.PrintedJobs());
+            // Rendered at the report's 3in by 11in page (points), beside the site's shadow-copied SharedLibrary.dll.
+            string rendered = Directory.GetDirectories(Path.GetTempPath(), "*-temp-aspnet-*")
+                .SelectMany(dir => Directory.GetFiles(dir, "image.pdf", SearchOption.AllDirectories)).OrderBy(File.GetLastWriteTimeUtc).Last();
+            Assert.Contains("/MediaBox [0 0 216 792]", File.ReadAllText(rendered));
         }
 
         [Theory]

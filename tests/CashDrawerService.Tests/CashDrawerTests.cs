@@ -18,6 +18,12 @@ namespace Tests
         readonly ServiceHost backEnd = BackEnd.Program.Start(18733, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "backend-data.json"), Path.GetTempFileName() + ".received");
         readonly CashDrawer service = new CashDrawer();
 
+        public CashDrawerTests()
+        {
+            // RunAsConsole waits for a line before it stops.
+            Console.SetIn(TextReader.Null);
+        }
+
         public void Dispose()
         {
             // The service's minute timer would go on running into the next test.
@@ -66,7 +72,7 @@ namespace Tests
         }
 
         [Fact]
-        public void WrongSecretKeyGetsNoEmployees()
+        public void WrongSecretKeyGetsNoEmployeesAndKeepsThePermissionFile()
         {
             Registry.SignIn("2002", "riverside-secret", Url);
             Registry.Set("MultipleCreditCardReader", "True");
@@ -75,7 +81,7 @@ namespace Tests
             service.RunAsConsole(new string[0]);
             Assert.Equal("False", MultipleReaders());
             WritePermissionFile();
-            Assert.False(File.Exists(Setting.CashDrawerPermissionFilePath));
+            Assert.Equal("old", File.ReadAllText(Setting.CashDrawerPermissionFilePath));
         }
     }
 }

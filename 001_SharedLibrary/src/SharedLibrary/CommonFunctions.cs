@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Management;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Security.Cryptography;
 using System.Configuration;
@@ -95,7 +96,7 @@ namespace SharedLibrary
             if (IsNullOrEmpty(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.IP)))
             {
                 var host = Dns.GetHostEntry(Dns.GetHostName());
-                var ip = host.AddressList[0].ToString();
+                var ip = (Array.Find(host.AddressList, a => a.AddressFamily == AddressFamily.InterNetwork) ?? host.AddressList[0]).ToString();
                 RegistryHelper.WriteRegKey(RegistryHelper.RegKey.IP, ip.ToString());
                 return ip;
             }
@@ -241,12 +242,14 @@ namespace SharedLibrary
             {
                 try
                 {
-                    ServerManager serverManager = new ServerManager();
-                    var site = serverManager.Sites[websitename];
-                    serverManager.Sites.Remove(site);
-                    var appPool = serverManager.ApplicationPools[websitename];
-                    serverManager.ApplicationPools.Remove(appPool);
-                    serverManager.CommitChanges();
+                    using (ServerManager serverManager = new ServerManager())
+                    {
+                        var site = serverManager.Sites[websitename];
+                        serverManager.Sites.Remove(site);
+                        var appPool = serverManager.ApplicationPools[websitename];
+                        serverManager.ApplicationPools.Remove(appPool);
+                        serverManager.CommitChanges();
+                    }
                 }
                 catch (Exception)
                 {
@@ -257,16 +260,18 @@ namespace SharedLibrary
 
         public static bool IsWebsiteExists(string strWebsitename)
         {
-            ServerManager serverManager = new ServerManager();
             bool websiteExists = false;
-            foreach (var site in serverManager.Sites)
+            using (ServerManager serverManager = new ServerManager())
             {
-                if (site.Name == strWebsitename.ToString())
+                foreach (var site in serverManager.Sites)
                 {
-                    websiteExists = true;
-                    break;
+                    if (site.Name == strWebsitename.ToString())
+                    {
+                        websiteExists = true;
+                        break;
+                    }
+                    websiteExists = false;
                 }
-                websiteExists = false;
             }
 
             return websiteExists;

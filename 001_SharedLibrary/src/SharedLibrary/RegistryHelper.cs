@@ -124,9 +124,9 @@ namespace SharedLibrary
                                     logService.Info("[Method : WriteRegKey]         [" + regKey.ToString().ToUpper() + " : " + LogValue(regKey, strValue) + "]");
                                     regkeybrand.SetValue(regKey.ToString(), strValue);
                                 }
-                                catch
+                                catch (Exception ex)
                                 {
-
+                                    logService.Error("[Method : WriteRegKey]         [Exception " + ex.Message + "]         [ StackTrace " + ex.StackTrace + "]");
                                 }
                             }
                             else

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Printing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Management;
@@ -102,7 +103,7 @@ namespace CashDrawerAPI.Common.ReceiptPrinter
             so.Margins = report.GetDefaultPageSettings().Margins;
 
             string deviceInfo =
-                string.Format(@"<DeviceInfo>
+                string.Format(CultureInfo.InvariantCulture, @"<DeviceInfo>
                 <OutputFormat>EMF</OutputFormat>
                 <PageWidth>{0}in</PageWidth>
                 <PageHeight>{1}in</PageHeight>
@@ -110,7 +111,7 @@ namespace CashDrawerAPI.Common.ReceiptPrinter
                 <MarginLeft>{3}in</MarginLeft>
                 <MarginRight>{4}in</MarginRight>
                 <MarginBottom>{5}in</MarginBottom>
-            </DeviceInfo>", so.PaperSize.Width * 100, so.PaperSize.Height * 100, so.Margins.Top * 100, so.Margins.Left * 100, so.Margins.Right * 100, so.Margins.Bottom * 100);
+            </DeviceInfo>", so.PaperSize.Width / 100.0, so.PaperSize.Height / 100.0, so.Margins.Top / 100.0, so.Margins.Left / 100.0, so.Margins.Right / 100.0, so.Margins.Bottom / 100.0);
 
             List<Stream> streams = new List<Stream>();
             int currentPageIndex = 0;
@@ -166,6 +167,7 @@ namespace CashDrawerAPI.Common.ReceiptPrinter
                     float imageHeight = pageImage.Height / scaleFactor;
 
                     e.Graphics.DrawImage(pageImage, 0, 0, pwidth, imageHeight);
+                    pageImage.Dispose();
                     currentPageIndex++;
                     e.HasMorePages = (currentPageIndex < streams.Count);
 
@@ -202,10 +204,13 @@ namespace CashDrawerAPI.Common.ReceiptPrinter
             //Query WMI for Printer Information
             string strQuery = string.Format("SELECT * from Win32_Printer WHERE Name LIKE '{0}'", strPrinterName);
 
-            var searcher = new ManagementObjectSearcher(strQuery);
-            foreach (ManagementObject printer in searcher.Get())
+            using (var searcher = new ManagementObjectSearcher(strQuery))
+            using (ManagementObjectCollection printers = searcher.Get())
             {
-                isOnline = printer["WorkOffline"].ToString().Equals("True") == false;
+                foreach (ManagementObject printer in printers)
+                {
+                    isOnline = printer["WorkOffline"].ToString().Equals("True") == false;
+                }
             }
             return isOnline;
         }
