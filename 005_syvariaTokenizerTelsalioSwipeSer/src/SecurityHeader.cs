@@ -39,10 +39,11 @@ namespace syvaria.Tokenizer.TelsalioSwipeService
     [XmlRootAttribute(Namespace = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd")]
     public class UsernameToken
     {
+        public string Username { get; set; }
 
         public UsernameToken()
         {
-            string _UserName = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.User);
+            Username = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.User);
         }
 
     }

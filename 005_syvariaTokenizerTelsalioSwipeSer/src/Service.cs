@@ -47,6 +47,8 @@ namespace syvaria.Tokenizer.TelsalioSwipeService
         protected ITransaction mTransaction = null;
 
         Thread _thread;
+        ManagementEventWatcher insertWatcher;
+        ManagementEventWatcher removeWatcher;
 
         #endregion Variables
 
@@ -97,6 +99,7 @@ namespace syvaria.Tokenizer.TelsalioSwipeService
                 m_SCRA.closeDevice();
                 m_SCRA = null;
             }
+            mDevice?.getDeviceControl()?.close();
             logService.Info("Stopping Service");
             _bServiceStarted = false;
         }
@@ -222,7 +225,9 @@ namespace syvaria.Tokenizer.TelsalioSwipeService
                 {
                     System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                     using (TokenizerService.CCSwiperClient _Client = GetCCSwiperClient())
+                    using (new OperationContextScope(_Client.InnerChannel))
                     {
+                        OperationContext.Current.OutgoingMessageHeaders.Add(new SecurityHeader());
                         TokenizerService.CardSwipeReturnObject _Result = _Client.SendCardSwipe("SERVICE-THUMBPRINT-PLACEHOLDER", _CardSwipe);
                         logService.Info(string.Format("{0} - Service Response - Status: {1}; Type: {2}; Last4: {3}",
                             _FunctionName, _Result.TokenizerTransactionStatus, _Result.TokenizerResponseType.ToString(), _Result.Last4));
@@ -317,7 +322,9 @@ namespace syvaria.Tokenizer.TelsalioSwipeService
                 {
                     System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                     using (TokenizerService.CCSwiperClient _Client = GetCCSwiperClient())
+                    using (new OperationContextScope(_Client.InnerChannel))
                     {
+                        OperationContext.Current.OutgoingMessageHeaders.Add(new SecurityHeader());
                         TokenizerService.CardSwipeReturnObject _Result = _Client.SendCardSwipe("SERVICE-THUMBPRINT-PLACEHOLDER", _CardSwipe);
                         logService.Info(string.Format("{0} - Service Response - Status: {1}; Type: {2}; Last4: {3}",
                             _FunctionName, _Result.TokenizerTransactionStatus, _Result.TokenizerResponseType.ToString(), _Result.Last4));
@@ -564,8 +571,9 @@ namespace syvaria.Tokenizer.TelsalioSwipeService
                     m_isOlderTelsalio = true;
                 }
             }
-            catch (Exception)
+            catch (Exception Error)
             {
+                logService.Error("Error updating DeviceList: " + Error.Message);
             }
         }
 
@@ -650,11 +658,8 @@ namespace syvaria.Tokenizer.TelsalioSwipeService
             // for device without SCRA Driver support
             if (mDeviceList == null || mDeviceList.Count == 0)
             {
-                if (mDeviceList == null)
-                {
-                    mDeviceList = CoreAPI.getDeviceList();
-                    updateDynaFlexDeviceList();
-                }
+                mDeviceList = CoreAPI.getDeviceList();
+                updateDynaFlexDeviceList();
             }
 
             if (mDevice == null)
@@ -867,13 +872,13 @@ namespace syvaria.Tokenizer.TelsalioSwipeService
             // Watch list of usb host controller devices
             WqlEventQuery insertQuery = new WqlEventQuery("SELECT * FROM __InstanceCreationEvent WITHIN 2 WHERE TargetInstance ISA 'Win32_USBControllerDevice'");
             insertQuery.GroupWithinInterval = new TimeSpan(0, 0, 1);
-            ManagementEventWatcher insertWatcher = new ManagementEventWatcher(insertQuery);
+            insertWatcher = new ManagementEventWatcher(insertQuery);
             insertWatcher.EventArrived += new EventArrivedEventHandler(DeviceInsertedEvent);
             insertWatcher.Start();
 
             WqlEventQuery removeQuery = new WqlEventQuery("SELECT * FROM __InstanceDeletionEvent WITHIN 2 WHERE TargetInstance ISA 'Win32_USBControllerDevice'");
             removeQuery.GroupWithinInterval = new TimeSpan(0, 0, 1);
-            ManagementEventWatcher removeWatcher = new ManagementEventWatcher(removeQuery);
+            removeWatcher = new ManagementEventWatcher(removeQuery);
             removeWatcher.EventArrived += new EventArrivedEventHandler(DeviceRemovedEvent);
             removeWatcher.Start();
         }
@@ -914,6 +919,9 @@ namespace syvaria.Tokenizer.TelsalioSwipeService
                         m_SCRA.closeDevice();
                         m_SCRA = null;
                     }
+                    mDevice?.getDeviceControl()?.close();
+                    insertWatcher?.Dispose();
+                    removeWatcher?.Dispose();
 
                     if (components != null)
                     {
@@ -1037,10 +1045,6 @@ namespace syvaria.Tokenizer.TelsalioSwipeService
         {
             // The endpoint name is defined in the config file.
             TokenizerService.CCSwiperClient Client = new TokenizerService.CCSwiperClient("BasicHttpBinding_ICCSwiper", Get360TokezierURL());
-            using (new OperationContextScope(Client.InnerChannel))
-            {
-                OperationContext.Current.OutgoingMessageHeaders.Add(new SecurityHeader());
-            }
             return Client;
         }
 

@@ -20,7 +20,7 @@ namespace MTUSDKNET
     public interface IData { byte[] ByteArray { get; } }
     public interface IResult { StatusCode Status { get; } }
     public interface IEventSubscriber { void OnEvent(EventType eventType, IData data); }
-    public interface IDeviceControl { bool open(); }
+    public interface IDeviceControl { bool open(); bool close(); }
 
     public interface IConfigurationCallback
     {

@@ -1,9 +1,10 @@
 /*
  * Stand-in for the card tokenizer (the CCSwiper WCF service). A console host of SendCardSwipe on
  * 127.0.0.1 (port from the command line, plain HTTP; stubs/tls.sh puts TLS and the tokenizer's host
- * names in front of it). It keeps each swipe it receives in received/swipes.log and answers from
- * it: a failure when the facility fields or the card data are missing, else success with the last
- * four digits of the card number that track 2 carries.
+ * names in front of it). It keeps each swipe it receives, with the user name of its WS-Security
+ * header, in received/swipes.log and answers from it: a failure when the facility fields or the
+ * card data are missing, else success with the last four digits of the card number that track 2
+ * carries.
  */
 using System;
 using System.IO;
@@ -12,6 +13,7 @@ using System.ServiceModel;
 using System.ServiceModel.Dispatcher;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using Newtonsoft.Json;
 using syvaria.Tokenizer.TelsalioSwipeService.TokenizerService;
 
@@ -40,12 +42,19 @@ namespace Tokenizer
             return data == null ? null : string.Concat(data.Select(b => b.ToString("X2")));
         }
 
+        private static string User()
+        {
+            int header = OperationContext.Current.IncomingMessageHeaders.FindHeader("Security", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
+            return header < 0 ? null : XElement.Load(OperationContext.Current.IncomingMessageHeaders.GetReaderAtHeader(header)).Descendants().FirstOrDefault(e => e.Name.LocalName == "Username")?.Value;
+        }
+
         public CardSwipeReturnObject SendCardSwipe(string str, CardSwipeReceivedObject obj)
         {
+            string user = User();
             lock (this)
                 File.AppendAllText(Path.Combine(received, "swipes.log"), JsonConvert.SerializeObject(new
                 {
-                    Received = DateTime.UtcNow, obj.FacilityID, obj.FacilityAuthCode, obj.CashDrawerID, obj.CardSwipeWaitMS,
+                    Received = DateTime.UtcNow, User = user, obj.FacilityID, obj.FacilityAuthCode, obj.CashDrawerID, obj.CardSwipeWaitMS,
                     Track1 = Hex(obj.Track1), Track2 = Hex(obj.Track2), KeySerialNumber = Hex(obj.KeySerialNumber), EMV = Hex(obj.EMV)
                 }) + Environment.NewLine);
 

@@ -36,6 +36,7 @@ namespace Tests
             Registry.Set("FacilityCode", BackEnd.Program.ForFacility("AUTH-1001"));
             Registry.Set("MultipleCreditCardReader", "False");
             Registry.Set("ClubCashDrawerID", CommonFunctions.EncryptQueryString("7"));
+            Registry.Set("User", CommonFunctions.EncryptQueryString("desk@riverside.example"));
             Service = new Service();
             Service.StartCCSwipe();
         }
@@ -94,6 +95,7 @@ namespace Tests
             JObject swipe = run.Drop("1.swipe", Swipe);
             Assert.Equal("F-1001", (string)swipe["FacilityID"]);
             Assert.Equal("AUTH-1001", (string)swipe["FacilityAuthCode"]);
+            Assert.Equal(CommonFunctions.EncryptQueryString("desk@riverside.example"), (string)swipe["User"]);
             Assert.Equal("", (string)swipe["CashDrawerID"]);
             Assert.Equal("3B343131313131313131313131313131313D323531323F", (string)swipe["Track2"]);
             Assert.Equal("FFFF9876543210E00001", (string)swipe["KeySerialNumber"]);
