@@ -15,7 +15,7 @@ namespace FENLAFEN.Win32
         internal static extern bool HidD_GetPreparsedData(IntPtr hFile, out IntPtr lpData);
 
         [DllImport("hid.dll", SetLastError = true)]
-        internal static extern bool HidD_FreePreparsedData(ref IntPtr pData);
+        internal static extern bool HidD_FreePreparsedData(IntPtr pData);
 
         [DllImport("hid.dll", SetLastError = true)]
         internal static extern int HidP_GetCaps(IntPtr lpData, out HidCaps oCaps);

@@ -67,6 +67,7 @@ namespace FENLAFEN.WindowsHID
                 {
                     m_fileStream.Close();
                     m_fileStream = null;
+                    m_hHandle = IntPtr.Zero; // the stream owned the handle and closed it
                 }
             }
         }
@@ -111,6 +112,7 @@ namespace FENLAFEN.WindowsHID
                     finally
                     {
                         m_fileStream = null;
+                        m_hHandle = IntPtr.Zero; // the stream owned the handle and closed it
                     }
 
                 try
@@ -176,13 +178,15 @@ namespace FENLAFEN.WindowsHID
                     {
                         if (lpData != IntPtr.Zero)
                         {
-                            HidD_FreePreparsedData(ref lpData);
+                            HidD_FreePreparsedData(lpData);
                             lpData = IntPtr.Zero;
                         }
                     }
                 }
                 else
                 {
+                    CloseHandle(m_hHandle);
+                    m_hHandle = IntPtr.Zero;
                     throw HIDDeviceException.GenerateWithWinError("GetPreparsedData failed");
                 }
             }
@@ -664,7 +668,7 @@ namespace FENLAFEN.WindowsHID
                         devInfo.ProductId = nPidArray[pidIdx];
 
 
-                        IntPtr hHandle = CreateFile(strDevicePath, GENERIC_READ | GENERIC_WRITE, 0, IntPtr.Zero, 3, FILE_FLAG_OVERLAPPED, IntPtr.Zero);
+                        IntPtr hHandle = CreateFile(strDevicePath, GENERIC_READ | GENERIC_WRITE, 3, IntPtr.Zero, 3, FILE_FLAG_OVERLAPPED, IntPtr.Zero);
 
 
                         System.Threading.Thread.Sleep(100);
