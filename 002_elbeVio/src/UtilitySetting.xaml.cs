@@ -283,7 +283,14 @@ namespace elbeVio
                     {
                         EmployeesDetailRequest emplDetails = new EmployeesDetailRequest();
                         emplDetails.IPAddress = _txtIP.Text;
-                        emplDetails.Port = Convert.ToInt64(_txtPort.Text);
+                        long port;
+                        if (!long.TryParse(_txtPort.Text, out port))
+                        {
+                            PleaseWaitToggle(show: false);
+                            MessageBox.Show("Please enter a valid port number.", "Invalid port", MessageBoxButton.OK);
+                            return;
+                        }
+                        emplDetails.Port = port;
                         emplDetails.VendorID = _txtVendorID.Text;
                         emplDetails.ProductID = _txtProductID.Text;
                         emplDetails.CashDrawerName = _txtDrawerName.Text;
@@ -304,6 +311,23 @@ namespace elbeVio
                             CashDrawerClient cs = CommonFunctionsWCF.GetCashDrawerEndPoint();
                             emplDetails.SecretKey = CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.SecretKey), false);
                             UtilitySettingResponse response = cs.UpdateUserPermissionRequest(emplDetails);
+                            // if the response is 0 it failed to update
+                            // if the response is -1 it means that drawer is already existing for this club
+                            if (response.ClubCashDrawerID == -1)
+                            {
+                                PleaseWaitToggle(show: false);
+
+                                MessageBox.Show("Name already exists! Please enter different name.",
+                                "Name already exists!", MessageBoxButton.OK);
+
+                                return;
+                            }
+                            else if (response.ClubCashDrawerID == 0)
+                            {
+                                PleaseWaitToggle(show: false);
+                                MessageBox.Show("Utility settings has not been saved.", "Error : Update Failed", MessageBoxButton.OK);
+                                return;
+                            }
 
                             if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.BarcodeScanner) != (_ChkBarcodeInstaller.IsChecked == true ? "1" : "0"))
                             {
@@ -373,23 +397,6 @@ namespace elbeVio
                             if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessOpenSeconds) != _cmbDoorTime.Text)
                             {
                                 RegistryHelper.WriteRegKey(RegistryHelper.RegKey.DoorAccessOpenSeconds, _cmbDoorTime.Text);
-                            }
-                            // if the response is 0 it failed to update
-                            // if the response is -1 it means that drawer is already existing for this club
-                            if (response.ClubCashDrawerID == -1)
-                            {
-                                PleaseWaitToggle(show: false);
-
-                                MessageBox.Show("Name already exists! Please enter different name.",
-                                "Name already exists!", MessageBoxButton.OK);
-
-                                return;
-                            }
-                            else if (response.ClubCashDrawerID == 0)
-                            {
-                                PleaseWaitToggle(show: false);
-                                MessageBox.Show("Utility settings has not been saved.", "Error : Update Failed", MessageBoxButton.OK);
-                                return;
                             }
 
 
@@ -615,6 +622,8 @@ namespace elbeVio
                 if (result == MessageBoxResult.Cancel)
                 {
                     _btnSave.IsEnabled = true;
+                    e.Cancel = true;
+                    return;
                 }
                 else if (result == MessageBoxResult.Yes)
                 {
@@ -783,8 +792,9 @@ namespace elbeVio
                             CreateIISWebsite(websitename, "", phypath, websitename, _txtPort.Text);
                         }
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK);
                     }
                 }
             }
@@ -796,18 +806,20 @@ namespace elbeVio
 
         public static bool IsWebsiteExists(string strWebsitename)
         {
-            ServerManager iisManager = new ServerManager();
             bool isStatus = false;
-            foreach (Site iissite in iisManager.Sites)
+            using (ServerManager iisManager = new ServerManager())
             {
-                if (iissite.Name == strWebsitename.ToString())
+                foreach (Site iissite in iisManager.Sites)
                 {
-                    isStatus = true;
-                    break;
-                }
-                else
-                {
-                    isStatus = false;
+                    if (iissite.Name == strWebsitename.ToString())
+                    {
+                        isStatus = true;
+                        break;
+                    }
+                    else
+                    {
+                        isStatus = false;
+                    }
                 }
             }
 
@@ -828,14 +840,16 @@ namespace elbeVio
 
         private static void CreateIISWebsite(string websiteName, string hostname, string phyPath, string appPool, string portnumber)
         {
-            ServerManager iisManager = new ServerManager();
-            iisManager.Sites.Add(websiteName, "http", "*:" + portnumber + ":" + hostname, phyPath);
-            iisManager.Sites[websiteName].ApplicationDefaults.ApplicationPoolName = appPool;
-            foreach (Microsoft.Web.Administration.Application app in iisManager.Sites[websiteName].Applications)
+            using (ServerManager iisManager = new ServerManager())
             {
-                app.ApplicationPoolName = appPool;
+                iisManager.Sites.Add(websiteName, "http", "*:" + portnumber + ":" + hostname, phyPath);
+                iisManager.Sites[websiteName].ApplicationDefaults.ApplicationPoolName = appPool;
+                foreach (Microsoft.Web.Administration.Application app in iisManager.Sites[websiteName].Applications)
+                {
+                    app.ApplicationPoolName = appPool;
+                }
+                iisManager.CommitChanges();
             }
-            iisManager.CommitChanges();
         }
 
         private void CashDrawerServiceExeRun()
@@ -1003,7 +1017,7 @@ namespace elbeVio
         {
             try
             {
-                string strUrl = @"http://localhost:36016";
+                string strUrl = @"http://localhost:36016/api/CashDrawer/PrintTest";
                 string strIP = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.IP);
                 string strPort = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.Port);
                 if (!string.IsNullOrWhiteSpace(strIP) && !string.IsNullOrWhiteSpace(strPort))
@@ -1194,6 +1208,11 @@ namespace elbeVio
 
         private void _ChkSigPad_Checked(object sender, RoutedEventArgs e)
         {
+            if (_bInitializing)
+            {
+                return;
+            }
+
             _btnSave.IsEnabled = _bIsAdmin;
             ToggleControls();
         }
