@@ -113,21 +113,24 @@ namespace BarcodeScannerWPF
 
                             CheckDirectoryExists(AttendanceDir);
 
-                            if(CustomerBarcodeCache.ScanDataTable == null)
+                            lock (typeof(CustomerBarcodeCache))
                             {
-                                CustomerBarcodeCache.ScanDataTable = CreateAttendanceDataTableAndFile(AttendanceDir, AttendanceCSVFileName, true);
-                            }
+                                if(CustomerBarcodeCache.ScanDataTable == null)
+                                {
+                                    CustomerBarcodeCache.ScanDataTable = CreateAttendanceDataTableAndFile(AttendanceDir, AttendanceCSVFileName, true);
+                                }
 
-                            DataRow attendanceRow = CustomerBarcodeCache.ScanDataTable.NewRow();
-                            attendanceRow["Barcode"] = CustomerObj.Barcode == null ? "" : CustomerObj.Barcode;
-                            attendanceRow["Result"] = CustomerObj.Result;
-                            attendanceRow["Reason"] = CustomerObj.Reason;
-                            attendanceRow["DateTime"] = CustomerObj.DateTime.ToString("MM/dd/yyyy HH:mm:ss.fff");
-                            attendanceRow["RegistrationFmd"] = CustomerObj.RegistrationFmd == null ? string.Empty : CustomerObj.RegistrationFmd;
-                            attendanceRow["VerificationFmd"] = CustomerObj.VerificationFmd == null ? string.Empty : CustomerObj.VerificationFmd;
-                            attendanceRow["Location"] = CustomerObj.Location;
-                            attendanceRow["CustomerName"] = CustomerObj.CustomerName;
-                            CustomerBarcodeCache.ScanDataTable.Rows.Add(attendanceRow);
+                                DataRow attendanceRow = CustomerBarcodeCache.ScanDataTable.NewRow();
+                                attendanceRow["Barcode"] = CustomerObj.Barcode == null ? "" : CustomerObj.Barcode;
+                                attendanceRow["Result"] = CustomerObj.Result;
+                                attendanceRow["Reason"] = CustomerObj.Reason;
+                                attendanceRow["DateTime"] = CustomerObj.DateTime.ToString("MM/dd/yyyy HH:mm:ss.fff");
+                                attendanceRow["RegistrationFmd"] = CustomerObj.RegistrationFmd == null ? string.Empty : CustomerObj.RegistrationFmd;
+                                attendanceRow["VerificationFmd"] = CustomerObj.VerificationFmd == null ? string.Empty : CustomerObj.VerificationFmd;
+                                attendanceRow["Location"] = CustomerObj.Location;
+                                attendanceRow["CustomerName"] = CustomerObj.CustomerName;
+                                CustomerBarcodeCache.ScanDataTable.Rows.Add(attendanceRow);
+                            }
                         }
                     }
                     catch (Exception exception)
@@ -208,10 +211,14 @@ namespace BarcodeScannerWPF
                 {
                     while (CustomerBarcodeCache.ScanDataTable.Rows.Count > 0)
                     {
-                        DataRow dRow = CustomerBarcodeCache.ScanDataTable.Rows[0];
-                        DataTable dtRow = CustomerBarcodeCache.ScanDataTable.Clone();
-                        dtRow.ImportRow(dRow);
-                        CustomerBarcodeCache.ScanDataTable.Rows.RemoveAt(0);
+                        DataTable dtRow;
+                        lock (typeof(CustomerBarcodeCache))
+                        {
+                            DataRow dRow = CustomerBarcodeCache.ScanDataTable.Rows[0];
+                            dtRow = CustomerBarcodeCache.ScanDataTable.Clone();
+                            dtRow.ImportRow(dRow);
+                            CustomerBarcodeCache.ScanDataTable.Rows.RemoveAt(0);
+                        }
                         try
                         {
                             #region Barcode app code update
@@ -535,7 +542,7 @@ namespace BarcodeScannerWPF
                         }
 
 
-                        if (MembershipPlanContractEndDate >= DateTime.UtcNow)
+                        if (MembershipPlanContractEndDate.Date >= DateTime.Now.Date)
                         {
                             if (Convert.ToInt32(DTable.Rows[0]["IsAllowAccess"].ToString().Trim()) == 1)
                             {
@@ -590,6 +597,10 @@ namespace BarcodeScannerWPF
                 if (String.IsNullOrEmpty(CustomerObj.Reason))
                 {
                     CustomerObj.Reason = "Access Denied";
+                }
+                if (String.IsNullOrEmpty(CustomerObj.Result))
+                {
+                    CustomerObj.Result = "Access Denied";
                 }
 
                 logService.Error("[Method : CheckGetCustomer]         [Exception " + ex.Message + "]         [ StackTrace " + ex.StackTrace + "]");
@@ -671,7 +682,7 @@ namespace BarcodeScannerWPF
                         sb = new StringBuilder();
                         foreach (DataColumn column in table.Columns)
                         {
-                            sb.Append(seperate).Append('"').Append(row[column.ColumnName].ToString()).Append('"');
+                            sb.Append(seperate).Append('"').Append(row[column.ColumnName].ToString().Replace("\"", "\"\"")).Append('"');
                             seperate = seperateChar;
                         }
                         sw.WriteLine(sb.ToString());
@@ -680,6 +691,7 @@ namespace BarcodeScannerWPF
                 catch (Exception exception)
                 {
                     logService.Error("[Method : GenerateCSVFiles]         [Exception " + exception.Message + "]         [ StackTrace " + exception.StackTrace + "]");
+                    throw;
                 }
                 finally
                 {

@@ -373,7 +373,8 @@ namespace BarcodeScannerWPF
                     ScanEvent(null, new GenericEventArgs<Scan>(s));
                 }
             });
-            m_dict.Add(dtScanTime, runScan);
+            lock (typeof(Main))
+                m_dict[dtScanTime] = runScan;
             runScan.Start();
         }
 
@@ -565,12 +566,12 @@ namespace BarcodeScannerWPF
             Customer cr = Job.ValidateMemberLocal(s.Barcode, null, null, isFirstCheck);
             logService.Info(String.Format("[Method : OnInternalScan]         [Scanned Digits: {0}]         [Barcode: {1}]         [Result: {2}]         [Reason: {3}]", s.Barcode, cr.Barcode, cr.Result, cr.Reason));
 
+            s.Reason = cr.Reason;
+            s.Result = cr.Result;
+            s.CustomerName = cr.CustomerName;
             if (cr.Result == "Access Granted")
             {
                 s.Barcode = cr.Barcode;
-                s.Reason = cr.Reason;
-                s.Result = cr.Result;
-                s.CustomerName = cr.CustomerName;
                 return true;
             }
             return false;
@@ -815,13 +816,14 @@ namespace BarcodeScannerWPF
 
                 if (_fpReader == null || _fpReader.isCapturing == false)
                 {
-                    logService.Info(String.Format("Restarting fingerprint identification in 2 seconds FPNull:{0}; IsCapturing:{1}", (_fpReader == null).ToString(), (_fpReader.isCapturing == false).ToString()));
+                    logService.Info(String.Format("Restarting fingerprint identification in 2 seconds FPNull:{0}; IsCapturing:{1}", (_fpReader == null).ToString(), (_fpReader?.isCapturing != true).ToString()));
 
                     Thread.Sleep(2000);
                     StartFingerPrintIdentification(fmds);
                 }
 
-                _fpReader.fmds = fmds;
+                if (_fpReader != null)
+                    _fpReader.fmds = fmds;
             }
         }
 
@@ -842,10 +844,11 @@ namespace BarcodeScannerWPF
             {
                 logService.Info(string.Format("RegistryWatcher FingerPrintEnrollingDT triggered, enrolling"));
 
-                if (_fpReader.isCapturing == true)
+                if (_fpReader?.isCapturing == true)
                     _fpReader.CancelCaptureAndCloseReader(null);
 
-                _fpReader.isCapturing = false;
+                if (_fpReader != null)
+                    _fpReader.isCapturing = false;
 
                 Thread.Sleep(2000);
                 FingerPrintEnrollmentUpdated();
@@ -854,8 +857,8 @@ namespace BarcodeScannerWPF
             {
                 logService.Info(string.Format("RegistryWatcher FingerPrintEnrollingDT triggered, capture mode on"));
 
-                if (_fpReader.isCapturing == false)
-                    StartFingerPrintIdentification(_fpReader.fmds);
+                if (_fpReader?.isCapturing != true)
+                    StartFingerPrintIdentification(_fpReader?.fmds);
             }
         }
 
@@ -1047,9 +1050,10 @@ namespace BarcodeScannerWPF
         private void OnCaptureComplete(Dictionary<int, Fmd> fmds, int[][] resultIndexes, Fmd scannedFmd)
         {
             // Once the result from the Capture callback is done executing, the FPReader object is already blank, so to maintain a persistent vector in which to store Fmds between scans of valid members, we need to...
-            if (_fpReader.response.reset)
+            var fpReader = _fpReader;
+            if (fpReader != null && fpReader.response.reset)
             {
-                _fpReader.Dispose();
+                fpReader.Dispose();
                 _fpReader = null;
             }
 
@@ -1128,7 +1132,8 @@ namespace BarcodeScannerWPF
 
                 Job.SendFileToByte(null);
             });
-            m_dict.Add(dtScanTime, runScan);
+            lock (typeof(Main))
+                m_dict[dtScanTime] = runScan;
             runScan.Start();
         }
         #endregion

@@ -40,7 +40,7 @@ namespace BarcodeScannerWPF
         private enum ShowWindowCommands
         {
             Restore = 9,
-            Focus = 4
+            Focus = 5
         }
 
         public static bool FilterKeys(Key key)

@@ -215,8 +215,8 @@ namespace BarcodeScannerWPF.Custom
         /// <param name="e"></param>
         public void UserActivityHookExceptionHandler(object sender, Exception e)
         {
-            // If control not null, marshal
-            if (m_ctrlScanner != null)
+            // If control and subscribers not null, marshal
+            if (m_ctrlScanner != null && Exception != null)
             {
                 // BeginInvoke queues the call on the window's thread, so subscribers run after
                 // this method has returned.
@@ -226,7 +226,7 @@ namespace BarcodeScannerWPF.Custom
             else
             {
                 // No control, fire event directly
-                Exception(this, e);
+                Exception?.Invoke(this, e);
             }
         }
 
@@ -270,11 +270,12 @@ namespace BarcodeScannerWPF.Custom
 
                     m_strKeyboardBuffer += strKey;
 
-                    // Once the buffer exceeds 60 characters, it is cleared if it holds no "LMenu".
-                    // If the first "LMenu" appears later, the buffer is cut to start there. If the
-                    // buffer already starts with "LMenu", its first 30 characters are dropped so
-                    // an old prefix cannot keep the buffer growing.
-                    if (m_strKeyboardBuffer.Length > m_nBufferSize)
+                    // Outside a read, once the buffer exceeds 60 characters, it is cleared if it holds
+                    // no "LMenu". If the first "LMenu" appears later, the buffer is cut to start there.
+                    // If the buffer already starts with "LMenu", its first 30 characters are dropped
+                    // so an old prefix cannot keep the buffer growing. A read keeps its prefix until
+                    // its Enter.
+                    if (m_strKeyboardBuffer.Length > m_nBufferSize && !m_bHeaderSequenceFound)
                     {
                         int nStart = m_strKeyboardBuffer.IndexOf(m_strPrePreAmble);
                         if (nStart < 0)

@@ -202,7 +202,7 @@ namespace BarcodeScannerWPF.Custom
         }
 
         /// <summary>
-        /// The finalizer removes the shared hook, whichever instance installed it.
+        /// The finalizer removes the shared hook if this instance installed it.
         /// </summary>
         ~UserActivityHook()
         {
@@ -271,12 +271,14 @@ namespace BarcodeScannerWPF.Custom
         {
             bool keyboardRetVal = true;
 
-            if (hKeyboardHook != 0)
+            if (hKeyboardHook != 0 && KeyboardHookProcedure != null)
             {
                 keyboardRetVal = UnhookWindowsHookEx(hKeyboardHook);
                 // Resetting the shared handle lets StartKeyBoard install a new hook later.
                 hKeyboardHook = 0;
             }
+            // Only the instance whose procedure is installed removes the shared hook.
+            KeyboardHookProcedure = null;
 
 
         }
