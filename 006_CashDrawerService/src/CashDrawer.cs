@@ -132,20 +132,17 @@ namespace CashDrawerService
         {
             if (IsCallUserPermissionAccess)
                 return;
+            IsCallUserPermissionAccess = true;
             try
             {
                 string ClubNumber = string.Empty;
-                if (!IsCallUserPermissionAccess)
+                using (RegistryKey localKey = SharedLibrary.RegistryHelper.GetLocalMachineRK().OpenSubKey(SharedLibrary.Setting.RegistryPath))
                 {
-                    using (RegistryKey localKey = SharedLibrary.RegistryHelper.GetLocalMachineRK().OpenSubKey(SharedLibrary.Setting.RegistryPath))
+                    if (localKey != null)
                     {
-                        if (localKey != null)
-                        {
-                            ClubNumber = (string)localKey.GetValue(("ClubNum").ToUpper());
-                        }
+                        ClubNumber = (string)localKey.GetValue(("ClubNum").ToUpper());
                     }
                 }
-                IsCallUserPermissionAccess = true;
                 ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls12;
                 using (var client = CommonFunctionsWCF.GetCashDrawerEndPoint())
                 {
