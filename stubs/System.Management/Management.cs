@@ -75,7 +75,9 @@ namespace System.Management
         private string Read()
         {
             using (var hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
-            using (var key = hklm.OpenSubKey(keyPath))
+            // The trailing separator gives this poll a key handler of its own in Mono's registry, whose
+            // close would otherwise drop the one that another thread holds open under the same name.
+            using (var key = hklm.OpenSubKey(keyPath + @"\"))
             {
                 if (key == null) return null;
                 // the name as asked first, else in any case, as RegistryHelper.ReadRegKey reads it
