@@ -56,19 +56,19 @@ namespace CustomActionInstallWiX
                     string OldVersionNumber = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.Version);
                     if (!string.IsNullOrEmpty(OldVersionNumber) && r.IsMatch(OldVersionNumber))
                     {
-                        key.SetValue(RegistryHelper.RegKey.PreviousVersion.ToString(), OldVersionNumber.ToString());
-                        key.SetValue(RegistryHelper.RegKey.Version.ToString(), versionNumber.ToString());
+                        key.SetValue(RegistryHelper.RegKey.PreviousVersion.ToString(), OldVersionNumber);
+                        key.SetValue(RegistryHelper.RegKey.Version.ToString(), versionNumber);
 
                         session.Log("Registry setup - Setting previous verison and version");
                     }
                     else if (!string.IsNullOrEmpty(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.SecretKey)))
                     {
-                        key.SetValue(RegistryHelper.RegKey.Version.ToString(), versionNumber.ToString());
+                        key.SetValue(RegistryHelper.RegKey.Version.ToString(), versionNumber);
                         session.Log("Registry setup - Setting version");
                     }
                     else
                     {
-                        key.SetValue(RegistryHelper.RegKey.Version.ToString(), versionNumber.ToString());
+                        key.SetValue(RegistryHelper.RegKey.Version.ToString(), versionNumber);
                         key.SetValue(RegistryHelper.RegKey.ClubName.ToString(), "");
                         key.SetValue(RegistryHelper.RegKey.ClubNum.ToString(), "");
                         key.SetValue(RegistryHelper.RegKey.DoorAccessEnabled.ToString(), "false");
@@ -259,11 +259,11 @@ namespace CustomActionInstallWiX
                 SharedLibrary.CommonFunctions.DeleteShortcutExe("BarcodeScanner", Setting.ExeShortcutPathStatic, "SU");
 
                 // Safety net: delete HKLM Run value created by app's SetStartup()
-                RegistryKey hkcRun = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
-                if (hkcRun != null)
+                RegistryKey hklmRun = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
+                if (hklmRun != null)
                 {
-                    hkcRun.DeleteValue("iGo360 Barcode Scanner", false);
-                    hkcRun.Dispose();
+                    hklmRun.DeleteValue("iGo360 Barcode Scanner", false);
+                    hklmRun.Dispose();
                 }
             }
             catch (Exception ex)

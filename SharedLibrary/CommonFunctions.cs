@@ -50,7 +50,6 @@ namespace SharedLibrary
             if (string.IsNullOrEmpty(cryptedvalue) || cryptedvalue == "0")
                 return string.Empty;
             DESCryptoServiceProvider des = new DESCryptoServiceProvider();
-            MemoryStream ms = new MemoryStream();
 
             try
             {
@@ -97,7 +96,7 @@ namespace SharedLibrary
             {
                 var host = Dns.GetHostEntry(Dns.GetHostName());
                 var ip = (Array.Find(host.AddressList, a => a.AddressFamily == AddressFamily.InterNetwork) ?? host.AddressList[0]).ToString();
-                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.IP, ip.ToString());
+                RegistryHelper.WriteRegKey(RegistryHelper.RegKey.IP, ip);
                 return ip;
             }
 
@@ -265,7 +264,7 @@ namespace SharedLibrary
             {
                 foreach (var site in serverManager.Sites)
                 {
-                    if (site.Name == strWebsitename.ToString())
+                    if (site.Name == strWebsitename)
                     {
                         websiteExists = true;
                         break;

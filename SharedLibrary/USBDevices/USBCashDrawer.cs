@@ -55,7 +55,7 @@ namespace SharedLibrary.USBDevices
             }
             catch (Exception ex)
             {
-                throw new Exception("Setup device: " + ex.Message.ToString().Replace(Environment.NewLine, " ") + "; InnerException: " + ex.InnerException?.Message.ToString().Replace(Environment.NewLine, " "));
+                throw new Exception("Setup device: " + ex.Message.Replace(Environment.NewLine, " ") + "; InnerException: " + ex.InnerException?.Message.Replace(Environment.NewLine, " "));
             }
         }
 
@@ -84,7 +84,7 @@ namespace SharedLibrary.USBDevices
             }
             catch (Exception ex)
             {
-                throw new Exception("Open Drawer Exception: " + ex.Message.ToString().Replace(Environment.NewLine, " ") + "; InnerException: " + ex.InnerException?.Message.ToString().Replace(Environment.NewLine, " "));
+                throw new Exception("Open Drawer Exception: " + ex.Message.Replace(Environment.NewLine, " ") + "; InnerException: " + ex.InnerException?.Message.Replace(Environment.NewLine, " "));
             }
         }
 

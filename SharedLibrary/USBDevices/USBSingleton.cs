@@ -73,7 +73,7 @@ namespace SharedLibrary.USBDevices
                     }
                     catch (Exception ex)
                     {
-                        throw new Exception("CashDrawer RegisterHandler Exception: " + ex.Message.ToString().Replace(Environment.NewLine, " ") + "; InnerException: " + ex.InnerException?.Message.ToString().Replace(Environment.NewLine, " "));
+                        throw new Exception("CashDrawer RegisterHandler Exception: " + ex.Message.Replace(Environment.NewLine, " ") + "; InnerException: " + ex.InnerException?.Message.Replace(Environment.NewLine, " "));
                     }
                 }
                 return m_CashDrawer;

@@ -66,7 +66,7 @@ namespace SharedLibrary.Types.FingerPrint
                     if (result.ResultCode != Constants.ResultCode.DP_SUCCESS)
                     {
                         sender.response.success = false;
-                        sender.response.error = (string)result.ResultCode.ToString();
+                        sender.response.error = result.ResultCode.ToString();
                         return;
                     }
 
@@ -87,7 +87,7 @@ namespace SharedLibrary.Types.FingerPrint
                     if (identifyResult.ResultCode != Constants.ResultCode.DP_SUCCESS)
                     {
                         sender.response.success = false;
-                        sender.response.error = (string)identifyResult.ResultCode.ToString();
+                        sender.response.error = identifyResult.ResultCode.ToString();
                         return;
                     }
 

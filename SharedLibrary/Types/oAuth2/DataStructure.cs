@@ -22,10 +22,8 @@ namespace SharedLibrary.Types.oAuth2
         /// </summary>
         public Token()
         {
-            string AT = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.SecretKey);
-            string RT = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RToken);
-            this.access_token = CommonFunctions.DecryptQueryString(AT, false);
-            this.refresh_token = CommonFunctions.DecryptQueryString(RT, false);
+            this.access_token = CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.SecretKey), false);
+            this.refresh_token = CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.RToken), false);
             this.expires_in = 0;
         }
 
