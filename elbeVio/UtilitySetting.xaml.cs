@@ -302,7 +302,7 @@ namespace elbeVio
                         }
                         else
                         {
-                            emplDetails.ClubDrawerID = 0.ToString();
+                            emplDetails.ClubDrawerID = "0";
                         }
 
                         try
@@ -477,7 +477,7 @@ namespace elbeVio
                             if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FingerPrint) != (_ChkBiometrics.IsChecked == true ? "1" : "0"))
                             {
                                 RegistryHelper.WriteRegKey(RegistryHelper.RegKey.FingerPrint, _ChkBiometrics.IsChecked == true ? "1" : "0");
-                                _cmbFingerPrintReader.IsEnabled = _ChkBiometrics.IsChecked == true ? true : false;
+                                _cmbFingerPrintReader.IsEnabled = _ChkBiometrics.IsChecked == true;
                                 if (_ChkBiometrics.IsChecked == true)
                                 {
                                     CommonFunctions.ExecuteBatFile("FingerPrint\\DPUInstall.bat");
@@ -719,23 +719,23 @@ namespace elbeVio
                 using (ServerManager serverManager = new ServerManager())
                 {
                     string SiteName = Setting.WebsiteName;
-                    string Newipaddportnumber = "*:" + _txtPort.Text + ":";
-                    string portnumber = "http";
-                    Site server = serverManager.Sites.Where(q => q.Name == SiteName).FirstOrDefault();
-                    if (server == null)
+                    string newBindingInformation = "*:" + _txtPort.Text + ":";
+                    string protocol = "http";
+                    Site site = serverManager.Sites.Where(q => q.Name == SiteName).FirstOrDefault();
+                    if (site == null)
                     {
                         Console.WriteLine("The specified site name does not exist in IIS!");
                     }
                     else
                     {
-                        Console.WriteLine("site Name" + server);
+                        Console.WriteLine("site Name" + site);
                         bool BindingFlag = false;
-                        foreach (var bind in server.Bindings)
+                        foreach (var bind in site.Bindings)
                         {
-                            if (bind.Protocol.Equals(portnumber))
+                            if (bind.Protocol.Equals(protocol))
                             {
                                 BindingFlag = true;
-                                bind.BindingInformation = Newipaddportnumber;
+                                bind.BindingInformation = newBindingInformation;
                                 break;
                             }
                         }
@@ -811,7 +811,7 @@ namespace elbeVio
             {
                 foreach (Site iissite in iisManager.Sites)
                 {
-                    if (iissite.Name == strWebsitename.ToString())
+                    if (iissite.Name == strWebsitename)
                     {
                         isStatus = true;
                         break;
@@ -1035,8 +1035,7 @@ namespace elbeVio
                 {
                     var json = new Dictionary<string, string> { { "e", GetPermission() } };
                     JavaScriptSerializer js = new JavaScriptSerializer();
-                    string json1 = js.Serialize(json);
-                    streamWriter.Write(json1);
+                    streamWriter.Write(js.Serialize(json));
                     streamWriter.Flush();
                     streamWriter.Close();
 
@@ -1044,10 +1043,10 @@ namespace elbeVio
                     using (var streamReader = new StreamReader(httpResponse.GetResponseStream()))
                     {
                         var result = streamReader.ReadToEnd();
-                        Response json2 = js.Deserialize<Response>(result);
-                        if (!json2.success)
+                        Response printResponse = js.Deserialize<Response>(result);
+                        if (!printResponse.success)
                         {
-                            MessageBox.Show("Failed to print test with error: " + json2.error);
+                            MessageBox.Show("Failed to print test with error: " + printResponse.error);
                         }
                     }
                 }
@@ -1076,11 +1075,10 @@ namespace elbeVio
                 while ((fileText = reader.ReadLine()) != null)
                 {
                     string[] stringSeparators = new string[] { "," };
-                    string[] games;
-                    games = fileText.ToString().Split(stringSeparators, StringSplitOptions.None);
-                    if (games.Length >= 2)
+                    string[] fields = fileText.Split(stringSeparators, StringSplitOptions.None);
+                    if (fields.Length >= 2)
                     {
-                        return games[0].ToString();
+                        return fields[0];
                     }
                 }
             }
