@@ -21,7 +21,7 @@ namespace FENLAFEN.WindowsHID
         int m_outputReportLength = 0;
         int m_featureReportLength = 0;
 
-        protected IntPtr m_hHandle = (IntPtr)0;
+        protected IntPtr m_hHandle = IntPtr.Zero;
 
         bool m_isConnected = false;
         bool m_tryConnect = false;
@@ -32,7 +32,7 @@ namespace FENLAFEN.WindowsHID
         {
             get
             {
-                return m_isConnected && m_hHandle != IntPtr.Zero && (IntPtr)m_hHandle != InvalidHandleValue;
+                return m_isConnected && m_hHandle != IntPtr.Zero && m_hHandle != InvalidHandleValue;
             }
         }
 
@@ -145,7 +145,7 @@ namespace FENLAFEN.WindowsHID
         {
 
             m_hHandle = CreateFile(strPath, MAXIMUM_ALLOWED, 3, IntPtr.Zero, 3, FILE_FLAG_OVERLAPPED, IntPtr.Zero);
-            if ((IntPtr)m_hHandle != InvalidHandleValue)
+            if (m_hHandle != InvalidHandleValue)
             {
                 IntPtr lpData = IntPtr.Zero;
                 if (HidD_GetPreparsedData(m_hHandle, out lpData))
@@ -167,9 +167,9 @@ namespace FENLAFEN.WindowsHID
 
                         m_tryConnect = true;
 
-                        var rT = new Thread(async () => await ReadInput());
-                        rT.Priority = ThreadPriority.Highest;
-                        rT.Start();
+                        var readThread = new Thread(async () => await ReadInput());
+                        readThread.Priority = ThreadPriority.Highest;
+                        readThread.Start();
 
                         // we are connected
                         SetConnected(true);
@@ -230,9 +230,9 @@ namespace FENLAFEN.WindowsHID
                                 int importPosition = 0;
                                 while (importPosition < item.Value)
                                 {
-                                    byte[] imprtBytes = new byte[m_inputReportLength];
-                                    Array.Copy(bufferList[item.Key], importPosition, imprtBytes, 0, m_inputReportLength);
-                                    HandleInputReportDataReceived(imprtBytes);
+                                    byte[] importBytes = new byte[m_inputReportLength];
+                                    Array.Copy(bufferList[item.Key], importPosition, importBytes, 0, m_inputReportLength);
+                                    HandleInputReportDataReceived(importBytes);
                                     importPosition += m_inputReportLength;
                                 }
 
@@ -284,20 +284,20 @@ namespace FENLAFEN.WindowsHID
         private void ReadOverlapped()
         {
             if (m_hHandle == IntPtr.Zero) return;
-            var nativeO = new NativeOverlapped();
+            var overlapped = new NativeOverlapped();
             try
             {
                 byte[] arrInputReport = new byte[m_inputReportLength * readReportCount];
-                nativeO.EventHandle = CreateEvent(IntPtr.Zero, false, false, null);
+                overlapped.EventHandle = CreateEvent(IntPtr.Zero, false, false, null);
                 m_cancellationTokenSource = new CancellationTokenSource();
                 while (m_isConnected || m_tryConnect || !m_cancellationTokenSource.IsCancellationRequested)
                 {
                     int bytesRead = 0;
-                    if (ReadFile(m_hHandle, arrInputReport, arrInputReport.Length, ref bytesRead, ref nativeO) == false && Marshal.GetLastWin32Error() == ERROR_IO_PENDING)
+                    if (ReadFile(m_hHandle, arrInputReport, arrInputReport.Length, ref bytesRead, ref overlapped) == false && Marshal.GetLastWin32Error() == ERROR_IO_PENDING)
                     {
                         while (true)
                         {
-                            if (GetOverlappedResult(m_hHandle, ref nativeO, out bytesRead, false))
+                            if (GetOverlappedResult(m_hHandle, ref overlapped, out bytesRead, false))
                             {
                                 Logger.Default.Log(LoggerFlags.CriticalException, string.Format("overlapped : {0} bytes", bytesRead));
                                 break;
@@ -321,11 +321,11 @@ namespace FENLAFEN.WindowsHID
                         int importPosition = 0;
                         while (importPosition < bytesRead)
                         {
-                            byte[] imprtBytes = new byte[m_inputReportLength];
-                            Array.Copy(arrInputReport, importPosition, imprtBytes, 0, m_inputReportLength);
+                            byte[] importBytes = new byte[m_inputReportLength];
+                            Array.Copy(arrInputReport, importPosition, importBytes, 0, m_inputReportLength);
                             inputQueue.Queue(() =>
                                 {
-                                    HandleInputReportDataReceived(imprtBytes);
+                                    HandleInputReportDataReceived(importBytes);
                                     return 0;
                                 });
                             importPosition += m_inputReportLength;
@@ -341,8 +341,8 @@ namespace FENLAFEN.WindowsHID
                 Logger.Default.Log(LoggerFlags.CriticalException, "USB ReadInput exit for exception");
                 SetConnected(false);
             }
-            if (nativeO.EventHandle != IntPtr.Zero)
-                CloseHandle(nativeO.EventHandle);
+            if (overlapped.EventHandle != IntPtr.Zero)
+                CloseHandle(overlapped.EventHandle);
             m_tryConnect = false;
         }
 
@@ -368,11 +368,11 @@ namespace FENLAFEN.WindowsHID
                     int importPosition = 0;
                     while (importPosition < length)
                     {
-                        byte[] imprtBytes = new byte[m_inputReportLength];
-                        Array.Copy(bufferList[idx], importPosition, imprtBytes, 0, m_inputReportLength);
+                        byte[] importBytes = new byte[m_inputReportLength];
+                        Array.Copy(bufferList[idx], importPosition, importBytes, 0, m_inputReportLength);
                         inputQueue.Queue(() =>
                         {
-                            HandleInputReportDataReceived(imprtBytes);
+                            HandleInputReportDataReceived(importBytes);
                             return 0;
                         });
                         importPosition += m_inputReportLength;
@@ -432,11 +432,11 @@ namespace FENLAFEN.WindowsHID
                         int importPosition = 0;
                         while (importPosition < readCount)
                         {
-                            byte[] imprtBytes = new byte[m_inputReportLength];
-                            Array.Copy(buffer, importPosition, imprtBytes, 0, m_inputReportLength);
+                            byte[] importBytes = new byte[m_inputReportLength];
+                            Array.Copy(buffer, importPosition, importBytes, 0, m_inputReportLength);
                             inputQueue.Queue(() =>
                             {
-                                HandleInputReportDataReceived(imprtBytes);
+                                HandleInputReportDataReceived(importBytes);
                                 return 0;
                             });
                             importPosition += m_inputReportLength;
@@ -459,7 +459,7 @@ namespace FENLAFEN.WindowsHID
             bool isSuccess = false;
             if (data.Length > 0)
             {
-                byte[] TXData = BuildFeatureReporData(data);
+                byte[] TXData = BuildFeatureReportData(data);
 
                 Logger.Default.Log(LoggerFlags.CriticalException, "SetFeature : " + utils.ByteArrayToHexString(TXData));
 
@@ -478,7 +478,7 @@ namespace FENLAFEN.WindowsHID
             bool isSuccess = false;
             if (data.Length > 0)
             {
-                byte[] TXData = BuildOutputReporData(data);
+                byte[] TXData = BuildOutputReportData(data);
 
                 Logger.Default.Log(LoggerFlags.CriticalException, "Set Output : " + utils.ByteArrayToHexString(TXData));
 
@@ -498,7 +498,7 @@ namespace FENLAFEN.WindowsHID
             bool isSuccess = false;
             if (data.Length > 0 && m_fileStream != null && m_fileStream.CanWrite)
             {
-                byte[] TXData = BuildOutputReporData(data);
+                byte[] TXData = BuildOutputReportData(data);
 
                 Logger.Default.Log(LoggerFlags.CriticalException, "USB Out : " + utils.ByteArrayToHexString(TXData));
 
@@ -529,19 +529,17 @@ namespace FENLAFEN.WindowsHID
         {
             bool isSuccess = false;
 
-            byte[] receData = data;
-
-            isSuccess = HidD_GetFeature(m_hHandle, receData, receData.Length);
+            isSuccess = HidD_GetFeature(m_hHandle, data, data.Length);
             if (isSuccess)
             {
                 try
                 {
-                    int dataLength = receData.Length;
+                    int dataLength = data.Length;
                     if (dataLength > 0)
                     {
                         byte[] data2 = new Byte[dataLength];
 
-                        Array.Copy(receData, 0, data2, 0, dataLength);
+                        Array.Copy(data, 0, data2, 0, dataLength);
 
                         HandleFeatureReportDataReceived(data2);
                     }
@@ -559,7 +557,7 @@ namespace FENLAFEN.WindowsHID
 
 
 
-        protected byte[] BuildFeatureReporData(byte[] data)
+        protected byte[] BuildFeatureReportData(byte[] data)
         {
             byte[] pData = new byte[m_featureReportLength];
             if (data.Length <= m_featureReportLength)
@@ -573,7 +571,7 @@ namespace FENLAFEN.WindowsHID
             return pData;
         }
 
-        protected byte[] BuildOutputReporData(byte[] data)
+        protected byte[] BuildOutputReportData(byte[] data)
         {
             byte[] pData = new byte[m_outputReportLength];
             if (data.Length <= m_outputReportLength)
@@ -610,8 +608,8 @@ namespace FENLAFEN.WindowsHID
             {
                 for (int i = 0; i < nPidArray.Length; i++)
                 {
-                    string aa = string.Format("vid_{0:x4}&pid_{1:x4}", nVid, nPidArray[i]);
-                    if (strDevicePath.IndexOf(aa) >= 0)
+                    string vidPid = string.Format("vid_{0:x4}&pid_{1:x4}", nVid, nPidArray[i]);
+                    if (strDevicePath.IndexOf(vidPid) >= 0)
                     {
                         nIdx = i;
                         break;
@@ -629,15 +627,13 @@ namespace FENLAFEN.WindowsHID
         internal static List<HIDDeviceInformation> FindDevices(ushort nVid, ushort[] nPidArray)
         {
             List<HIDDeviceInformation> lstDeviceInfo = new List<HIDDeviceInformation>();
-            int wSize = 0;
-
-            IntPtr hClassInfoSet = (IntPtr)0;
+            uint memberIndex = 0;
 
             Guid gHid;
             HidD_GetHidGuid(out gHid);
 
             const UInt32 DIGCF_PRESENT = 0x12;
-            hClassInfoSet = SetupDiGetClassDevs(ref gHid, null, IntPtr.Zero, DIGCF_PRESENT);
+            IntPtr hClassInfoSet = SetupDiGetClassDevs(ref gHid, null, IntPtr.Zero, DIGCF_PRESENT);
             try
             {
                 DevInfoData da = new DevInfoData();
@@ -645,9 +641,9 @@ namespace FENLAFEN.WindowsHID
                 DeviceInterfaceData did = new DeviceInterfaceData();
 
                 did.Size = Marshal.SizeOf(did);
-                for (; SetupDiEnumDeviceInterfaces(hClassInfoSet, 0, ref gHid, (UInt32)wSize, ref did); wSize++)
+                for (; SetupDiEnumDeviceInterfaces(hClassInfoSet, 0, ref gHid, memberIndex, ref did); memberIndex++)
                 {
-                    SetupDiEnumDeviceInfo(hClassInfoSet, (uint)wSize, ref da);
+                    SetupDiEnumDeviceInfo(hClassInfoSet, memberIndex, ref da);
 
                     string strDevicePath = Win32DeviceHelper.GetDevicePath(hClassInfoSet, ref did);
                     int pidIdx = getDevicePidIndex(strDevicePath, nVid, nPidArray);
@@ -660,9 +656,9 @@ namespace FENLAFEN.WindowsHID
                         propKey.pid = 2;
                         UInt32 pType = 0;
                         byte[] buffer = new byte[16];
-                        uint temp = 16;
+                        uint requiredSize = 16;
 
-                        SetupDiGetDevicePropertyW(hClassInfoSet, ref da, ref propKey, ref pType, buffer, 16, ref temp, 0);
+                        SetupDiGetDevicePropertyW(hClassInfoSet, ref da, ref propKey, ref pType, buffer, 16, ref requiredSize, 0);
 
                         devInfo.DevicePath = strDevicePath;
                         devInfo.ProductId = nPidArray[pidIdx];
@@ -679,7 +675,7 @@ namespace FENLAFEN.WindowsHID
                             devInfo.FriendlyName = sbuff.ToString();
                         }
 
-                        string pName = sbuff.ToString();
+                        string productName = sbuff.ToString();
 
                         if (HidD_GetSerialNumberString(hHandle, sbuff, 128) != false)
                         {
@@ -689,13 +685,13 @@ namespace FENLAFEN.WindowsHID
                         CloseHandle(hHandle);
 
 
-                        int pCount = 0;
+                        int nameCount = 0;
                         foreach (var item in lstDeviceInfo)
                         {
                             if (item.FriendlyName == devInfo.FriendlyName)
                             {
-                                pCount++;
-                                devInfo.FriendlyName = pName + " " + pCount;
+                                nameCount++;
+                                devInfo.FriendlyName = productName + " " + nameCount;
                             }
                         }
 
