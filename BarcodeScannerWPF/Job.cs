@@ -27,7 +27,7 @@ namespace BarcodeScannerWPF
         public static volatile bool IsSendToByteFileThread = false;
         public static ILogService logService = new FileLogService(typeof(Job));
         public static string checknet = string.Format("https://{0}.syvaria.com/", RegistryHelper.ReadRegKey(RegistryHelper.RegKey.InstanceName));
-        public static bool debug = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.Debug) == "1" ? true : false;
+        public static bool debug = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.Debug) == "1";
         #endregion
 
 
@@ -102,7 +102,7 @@ namespace BarcodeScannerWPF
                             }
 
                             DTable = CustomerBarcodeCache.BarcodeDataTable;
-                            DTable = GetTableTableOfMatchingMember(DTable, Barcode, encRegFmd);
+                            DTable = GetTableOfMatchingMember(DTable, Barcode, encRegFmd);
                         }
                         CustomerObj = CheckGetCustomer(Barcode, DTable);
 
@@ -835,7 +835,6 @@ namespace BarcodeScannerWPF
                     {
                         while (csv.ReadNextRecord())
                         {
-                            string tmp = csv[csvIdx];
                             if (csv[csvIdx] == _val)
                             {
                                 AddDataRowToTableFromCsvReader(dataTable, csv);
@@ -865,7 +864,7 @@ namespace BarcodeScannerWPF
             return dataTable;
         }
 
-        public static DataTable GetTableTableOfMatchingMember(DataTable dt, string barcode, string regFmd)
+        public static DataTable GetTableOfMatchingMember(DataTable dt, string barcode, string regFmd)
         {
             // Check to see if the barcode is matching to a member.
             DataTable newDT = dt != null ? dt.Clone() : null;
@@ -909,9 +908,9 @@ namespace BarcodeScannerWPF
                 return;
             }
 
-            string reader_com_delay_test = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessOpenSeconds);
+            string reader_com_delay_text = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessOpenSeconds);
             int reader_com_delay = -1;
-            if (!Int32.TryParse(reader_com_delay_test, out reader_com_delay))
+            if (!Int32.TryParse(reader_com_delay_text, out reader_com_delay))
             {// Bad Value, Use default
                 reader_com_delay = 3;
             }

@@ -33,7 +33,7 @@ namespace BarcodeScannerWPF
     public partial class Main
     {
         #region Member Variables
-        public static bool _debug = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.Debug) == "1" ? true : false;
+        public static bool _debug = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.Debug) == "1";
         private Timer _Timer = null;
         private Timer _TimerSendFile = null;
         protected KeyboardWedgeScanner keyboardWedgeScanner;
@@ -272,8 +272,7 @@ namespace BarcodeScannerWPF
                                 try
                                 {
                                     row["Fmd"] = SharedLibrary.CommonFunctions.DecryptQueryString(row["Fmd"].ToString(), true);
-                                    DPUruNet.Fmd xx = DPUruNet.Fmd.DeserializeXml(row["Fmd"].ToString());
-                                    fmds.Add(fmds.Count, xx);
+                                    fmds.Add(fmds.Count, DPUruNet.Fmd.DeserializeXml(row["Fmd"].ToString()));
                                     row["Fmd"] = SharedLibrary.CommonFunctions.EncryptQueryString(row["Fmd"].ToString());
                                 }
                                 catch { }
@@ -347,7 +346,7 @@ namespace BarcodeScannerWPF
                     ScanEvent(null, new GenericEventArgs<Scan>(s));
                 }
 
-                if (scanEventArgs.ScannerUsed == "DoorScanner1")
+                if (scanEventArgs.ScannerUsed == KeyboardWedgeScanner.DoorScanner)
                 {
                     // Access Denied, Exit
                     if (!s.Result.Equals(_strAccessGranted, StringComparison.InvariantCultureIgnoreCase))
@@ -404,7 +403,7 @@ namespace BarcodeScannerWPF
                 else
                 {
                     Customer cr = Job.ValidateMemberLocal(null, s.RegistrationFmd, s.VerificationFmd, true);
-                    if (cr.Result == "Access Granted")
+                    if (cr.Result == _strAccessGranted)
                     {
                         Validated = true;
                         return cr;
@@ -569,7 +568,7 @@ namespace BarcodeScannerWPF
             s.Reason = cr.Reason;
             s.Result = cr.Result;
             s.CustomerName = cr.CustomerName;
-            if (cr.Result == "Access Granted")
+            if (cr.Result == _strAccessGranted)
             {
                 s.Barcode = cr.Barcode;
                 return true;
@@ -758,15 +757,14 @@ namespace BarcodeScannerWPF
         {
             if (lblSignedInValue.Content.ToString().Contains("@syvaria.com"))
             {
-                USBCashDrawer cd = USBSingleton.Instance.CashDrawer;
-                cd.OpenCashDrawer();
+                USBSingleton.Instance.CashDrawer.OpenCashDrawer();
             }
         }
 
         private void StartFingerPrintIdentification(Dictionary<int, Fmd> fmds)
         {
-            string fingerPrintPort = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FingerPrintReader);
-            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FingerPrint) == "1" && fingerPrintPort != null && fingerPrintPort.Length > 1)
+            string fingerPrintReader = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FingerPrintReader);
+            if (RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FingerPrint) == "1" && fingerPrintReader != null && fingerPrintReader.Length > 1)
             {
                 try
                 {

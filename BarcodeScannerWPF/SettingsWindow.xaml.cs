@@ -50,17 +50,17 @@ namespace BarcodeScannerWPF
             _txtClubName.Text = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubName);
             _txtClubNumber.Text = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubNum);
 
-            string sTemp = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessEnabled);
-            bool bTemp = false;
+            string strIsDoorAccess = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessEnabled);
+            bool isDoorEnabled = false;
             // Anything bool.TryParse rejects, such as an empty value, counts as door access off.
-            if (!bool.TryParse(sTemp, out bTemp))
-                bTemp = false;
+            if (!bool.TryParse(strIsDoorAccess, out isDoorEnabled))
+                isDoorEnabled = false;
 
-            _cbEnableDoorAccess.IsChecked = bTemp;
-            _cmbComPort.IsEnabled = bTemp;
+            _cbEnableDoorAccess.IsChecked = isDoorEnabled;
+            _cmbComPort.IsEnabled = isDoorEnabled;
             _cmbComPort.SelectedValue = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessComPort);
 
-            _cmbDoorTime.IsEnabled = bTemp;
+            _cmbDoorTime.IsEnabled = isDoorEnabled;
             _cmbDoorTime.SelectedValue = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.DoorAccessOpenSeconds);
         }
 

@@ -405,10 +405,10 @@ namespace BarcodeScannerWPF.Custom
                     // write a new code into them while the event arguments are built.
                     lock (this.m_Type)
                     {
-                        // clone the scanned digits and clear those received during the scan
-                        tempScanner = (string)m_strScannerName.Clone();
+                        // copy the scanned digits and clear those received during the scan
+                        tempScanner = m_strScannerName;
                         // Surrounding white space is trimmed from the reported code.
-                        tempScannedDigits = (string)m_strScannedDigits.Trim().Clone();
+                        tempScannedDigits = m_strScannedDigits.Trim();
                         m_strScannedDigits = "";
                     }
                     eArgs = new ScanEventArgs(tempScanner, tempScannedDigits);
@@ -443,10 +443,10 @@ namespace BarcodeScannerWPF.Custom
         /// prefix is at 0, the code starts at 8 and the terminator is at 11, giving length 3 and
         /// "ABC".
         /// </summary>
-        private string GetDataFromBuffer(string strPreamble, string strPostable, string strBuffer)
+        private string GetDataFromBuffer(string strPreamble, string strPostamble, string strBuffer)
         {
             int nStart = strBuffer.LastIndexOf(strPreamble);
-            int nEnd = strBuffer.LastIndexOf(strPostable);
+            int nEnd = strBuffer.LastIndexOf(strPostamble);
             if (nStart < 0 || nEnd < 0)
             {
                 return string.Empty;
@@ -462,9 +462,7 @@ namespace BarcodeScannerWPF.Custom
                 return string.Empty;
             }
 
-            string scannedDigits = strBuffer.Substring(nDigitsStart, nLenDigits);
-
-            return scannedDigits;
+            return strBuffer.Substring(nDigitsStart, nLenDigits);
         }
 
         /// <summary>
