@@ -807,7 +807,7 @@ namespace syvaria.Tokenizer.TelsalioSwipeService
             var supportsNFC = false;
 
             mTransaction = new Transaction();
-            mTransaction.Timeout = (byte)0xff; // always forever - service will decided when to stop
+            mTransaction.Timeout = 0xff; // always forever - service will decided when to stop
             mTransaction.TransactionType = (byte)TransactionType.GOODS;
             mTransaction.PaymentMethods = TransactionBuilder.GetPaymentMethods(supportsMagneticStripe, supportsEMV, supportsNFC, false);
             mTransaction.Amount = "";
@@ -1017,25 +1017,25 @@ namespace syvaria.Tokenizer.TelsalioSwipeService
             // Facility ID
             string strFacilityID = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FacilityID);
             string strFacilityAuthCode = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FacilityCode);
-            string strServiceThumbprint = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FacilityKey);
-            string strArchivePostalCode = string.Empty;
+            string strFacilityKey = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.FacilityKey);
+            string strCashDrawerID = string.Empty;
 
-            string strArchivePostalCodeRegistry = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.MultipleCreditCardReader);
-            strArchivePostalCodeRegistry = strArchivePostalCodeRegistry == null ? string.Empty : strArchivePostalCodeRegistry.ToLower();
+            string strMultipleCreditCardReader = RegistryHelper.ReadRegKey(RegistryHelper.RegKey.MultipleCreditCardReader);
+            strMultipleCreditCardReader = strMultipleCreditCardReader == null ? string.Empty : strMultipleCreditCardReader.ToLower();
 
-            // If configured for, get the zip code for cashDrawer and send it to the service
-            if (strArchivePostalCodeRegistry == "true")
-                strArchivePostalCode = SharedLibrary.CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubCashDrawerID));
+            // If configured for, get the cash drawer's id and send it to the service
+            if (strMultipleCreditCardReader == "true")
+                strCashDrawerID = SharedLibrary.CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubCashDrawerID));
 
             if (!string.IsNullOrWhiteSpace(strFacilityAuthCode) && !string.IsNullOrWhiteSpace(strFacilityID))
             {
                 // decrypt data
-                strFacilityAuthCode = Encryption.Decrypt(strServiceThumbprint, strFacilityAuthCode);
-                strFacilityID = Encryption.Decrypt(strServiceThumbprint, strFacilityID);
+                strFacilityAuthCode = Encryption.Decrypt(strFacilityKey, strFacilityAuthCode);
+                strFacilityID = Encryption.Decrypt(strFacilityKey, strFacilityID);
 
                 _CardSwipe.FacilityAuthCode = strFacilityAuthCode;
                 _CardSwipe.FacilityID = strFacilityID;
-                _CardSwipe.CashDrawerID = strArchivePostalCode;
+                _CardSwipe.CashDrawerID = strCashDrawerID;
             }
 
             return _CardSwipe;
@@ -1044,19 +1044,18 @@ namespace syvaria.Tokenizer.TelsalioSwipeService
         public static TokenizerService.CCSwiperClient GetCCSwiperClient()
         {
             // The endpoint name is defined in the config file.
-            TokenizerService.CCSwiperClient Client = new TokenizerService.CCSwiperClient("BasicHttpBinding_ICCSwiper", Get360TokezierURL());
-            return Client;
+            return new TokenizerService.CCSwiperClient("BasicHttpBinding_ICCSwiper", Get360TokenizerURL());
         }
 
-        public static string Get360TokezierURL()
+        public static string Get360TokenizerURL()
         {
             string _TokenizerURL = "https://tokenizer.paygateway.example/";
             string _TokenizerFilePath = "Gateway/CCSwiperWCFService/CCSwiper.svc";
 
-            string _Tokenizer =SharedLibrary.RegistryHelper.ReadRegKey(SharedLibrary.RegistryHelper.RegKey.Mode);
-            string _SubInstance = SharedLibrary.RegistryHelper.ReadRegKey(SharedLibrary.RegistryHelper.RegKey.CCType);
-            if (!string.IsNullOrWhiteSpace(_Tokenizer))
-                switch (_Tokenizer.ToLower())
+            string _Mode = SharedLibrary.RegistryHelper.ReadRegKey(SharedLibrary.RegistryHelper.RegKey.Mode);
+            string _CCType = SharedLibrary.RegistryHelper.ReadRegKey(SharedLibrary.RegistryHelper.RegKey.CCType);
+            if (!string.IsNullOrWhiteSpace(_Mode))
+                switch (_Mode.ToLower())
                 {
                     case "local":
                         _TokenizerURL = "https://tokenizer-staging.paygateway.example/";
@@ -1070,7 +1069,7 @@ namespace syvaria.Tokenizer.TelsalioSwipeService
                     default:
                         break;
                 }
-            if (!string.IsNullOrWhiteSpace(_SubInstance) && _SubInstance.ToLower() == "export")
+            if (!string.IsNullOrWhiteSpace(_CCType) && _CCType.ToLower() == "export")
                 _TokenizerFilePath = "Export/CCSwiperWCFService/CCSwiper.svc";
 
             return _TokenizerURL + _TokenizerFilePath;

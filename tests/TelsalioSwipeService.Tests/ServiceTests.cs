@@ -164,10 +164,10 @@ namespace Tests
         {
             Registry.Set("Mode", "Live");
             Registry.Set("CCType", "");
-            Assert.Equal("https://tokenizer.paygateway.example/Gateway/CCSwiperWCFService/CCSwiper.svc", Service.Get360TokezierURL());
+            Assert.Equal("https://tokenizer.paygateway.example/Gateway/CCSwiperWCFService/CCSwiper.svc", Service.Get360TokenizerURL());
             Registry.Set("Mode", "Demo");
             Registry.Set("CCType", "Export");
-            Assert.Equal("https://tokenizer-staging.paygateway.example/Export/CCSwiperWCFService/CCSwiper.svc", Service.Get360TokezierURL());
+            Assert.Equal("https://tokenizer-staging.paygateway.example/Export/CCSwiperWCFService/CCSwiper.svc", Service.Get360TokenizerURL());
             Registry.Set("Mode", "Local");
         }
 
