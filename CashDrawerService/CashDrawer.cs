@@ -23,7 +23,7 @@ namespace CashDrawerService
             OnStop();
         }
         Timer ServiceTimerCallUserPermissionAccess = null;
-        private static readonly string RegistryPath = @"SOFTWARE\syvaRia\iGO360";
+        private static readonly string RegistryPath = SharedLibrary.Setting.RegistryPath;
         private static readonly string RegKeyMultipleReaders = "MultipleCreditCardReader";
         ILogService logService = new FileLogService(typeof(CashDrawer));
 
@@ -43,9 +43,9 @@ namespace CashDrawerService
         {
 
             var timerDelegate = new TimerCallback(CallUserPermissionAccess);
-            TimeSpan d = new TimeSpan(0, 0, 20);
-            TimeSpan p = new TimeSpan(0, 1, 0);
-            ServiceTimerCallUserPermissionAccess = new Timer(timerDelegate, null, d, p);
+            TimeSpan dueTime = new TimeSpan(0, 0, 20);
+            TimeSpan period = new TimeSpan(0, 1, 0);
+            ServiceTimerCallUserPermissionAccess = new Timer(timerDelegate, null, dueTime, period);
             try
             {
                 ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls12;
@@ -62,25 +62,23 @@ namespace CashDrawerService
                             }
                         }
                     }
-                    AuthRequest autr = new AuthRequest
+                    AuthRequest authRequest = new AuthRequest
                     {
                         ClubNumber = ClubNumber,
                         SecretKey = SharedLibrary.CommonFunctions.DecryptQueryString(SharedLibrary.RegistryHelper.ReadRegKey(SharedLibrary.RegistryHelper.RegKey.SecretKey, null), false)
                     };
 
 
-                    UtilitySettingResponse mCCR = client.GetMultipleCreditCardReader(autr);
+                    UtilitySettingResponse readerResponse = client.GetMultipleCreditCardReader(authRequest);
                     try
                     {
 
-                        RegistryKey key;
-
-                        key = SharedLibrary.RegistryHelper.GetLocalMachineRK();
+                        RegistryKey key = SharedLibrary.RegistryHelper.GetLocalMachineRK();
                         using (RegistryKey rkeyControl = key.OpenSubKey(RegistryPath, true))
                         {
                             if (rkeyControl != null)
                             {
-                                rkeyControl.SetValue(RegKeyMultipleReaders.ToString(), mCCR.MultipleCreditCardReader);
+                                rkeyControl.SetValue(RegKeyMultipleReaders, readerResponse.MultipleCreditCardReader);
                             }
                             else
                             {
@@ -88,7 +86,7 @@ namespace CashDrawerService
                                 {
                                     if (newKey != null)
                                     {
-                                        newKey.SetValue(RegKeyMultipleReaders.ToString(), mCCR.MultipleCreditCardReader);
+                                        newKey.SetValue(RegKeyMultipleReaders, readerResponse.MultipleCreditCardReader);
                                     }
                                     else
                                     {
@@ -113,10 +111,10 @@ namespace CashDrawerService
                     {
                         if (key != null)
                         {
-                            var value = (string)key.GetValue("MultipleCreditCardReader");
+                            var value = (string)key.GetValue(RegKeyMultipleReaders);
                             if (value == null || value.ToLower() != "true")
                             {
-                                key.SetValue("MultipleCreditCardReader", false);
+                                key.SetValue(RegKeyMultipleReaders, false);
                             }
                         }
                     }
@@ -146,14 +144,14 @@ namespace CashDrawerService
                 ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls12;
                 using (var client = CommonFunctionsWCF.GetCashDrawerEndPoint())
                 {
-                    AuthRequest aur = new AuthRequest
+                    AuthRequest authRequest = new AuthRequest
                     {
                         ClubNumber = ClubNumber,
                         SecretKey = SharedLibrary.CommonFunctions.DecryptQueryString(SharedLibrary.RegistryHelper.ReadRegKey(SharedLibrary.RegistryHelper.RegKey.SecretKey, null), false)
                     };
 
 
-                    EmployeesResponse emp = client.GetAllUserPermissionRequest(aur);
+                    EmployeesResponse emp = client.GetAllUserPermissionRequest(authRequest);
 
                     string targetPath = SharedLibrary.Setting.ExeShortcutPath;
                     string targetFilePath = SharedLibrary.Setting.CashDrawerPermissionFilePath;
