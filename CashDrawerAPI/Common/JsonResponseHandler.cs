@@ -25,7 +25,6 @@ namespace CashDrawerAPI.Common
                 this.Success = response.Success;
                 this.Code = response.Code;
                 this.Message = response.Message;
-                response = null;
             }
             public string ToJson()
             {

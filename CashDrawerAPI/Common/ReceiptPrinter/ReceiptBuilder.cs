@@ -96,11 +96,11 @@ namespace CashDrawerAPI.Common.ReceiptPrinter
         {
             ReportPageSettings reportPageSettings = report.GetDefaultPageSettings();
 
-            PageSettings so = new PageSettings();
-            so.PrinterSettings.PrinterName = _printerName;
-            so.PaperSize = report.GetDefaultPageSettings().PaperSize;
-            so.Landscape = report.GetDefaultPageSettings().IsLandscape;
-            so.Margins = report.GetDefaultPageSettings().Margins;
+            PageSettings pageSettings = new PageSettings();
+            pageSettings.PrinterSettings.PrinterName = _printerName;
+            pageSettings.PaperSize = reportPageSettings.PaperSize;
+            pageSettings.Landscape = reportPageSettings.IsLandscape;
+            pageSettings.Margins = reportPageSettings.Margins;
 
             string deviceInfo =
                 string.Format(CultureInfo.InvariantCulture, @"<DeviceInfo>
@@ -111,7 +111,7 @@ namespace CashDrawerAPI.Common.ReceiptPrinter
                 <MarginLeft>{3}in</MarginLeft>
                 <MarginRight>{4}in</MarginRight>
                 <MarginBottom>{5}in</MarginBottom>
-            </DeviceInfo>", so.PaperSize.Width / 100.0, so.PaperSize.Height / 100.0, so.Margins.Top / 100.0, so.Margins.Left / 100.0, so.Margins.Right / 100.0, so.Margins.Bottom / 100.0);
+            </DeviceInfo>", pageSettings.PaperSize.Width / 100.0, pageSettings.PaperSize.Height / 100.0, pageSettings.Margins.Top / 100.0, pageSettings.Margins.Left / 100.0, pageSettings.Margins.Right / 100.0, pageSettings.Margins.Bottom / 100.0);
 
             List<Stream> streams = new List<Stream>();
             int currentPageIndex = 0;
@@ -138,7 +138,7 @@ namespace CashDrawerAPI.Common.ReceiptPrinter
                 throw new Exception("Error: no stream to print.");
 
             PrintDocument printDocument = new PrintDocument();
-            printDocument.DefaultPageSettings = so;
+            printDocument.DefaultPageSettings = pageSettings;
             printDocument.PrinterSettings.PrinterName = _printerName;
 
             if (printDocument.PrinterSettings.IsValid == false || IsPrinterOnline() == false)
