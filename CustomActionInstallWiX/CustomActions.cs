@@ -240,7 +240,7 @@ namespace CustomActionInstallWiX
                     {
                         if (Directory.Exists(Setting.ExeShortcutPathStatic))
                         {
-                            File.Delete(Setting.ExeShortcutPathStatic + @"\UserPermissionFile.igo");
+                            File.Delete(Setting.ExeShortcutPathStatic + @"\" + Setting.PermissionFile);
 
                             Directory.Delete(Setting.ExeShortcutPathStatic.Replace(@"\iGo360\", ""));
 

@@ -73,16 +73,16 @@ namespace SharedLibrary.Types.FingerPrint
                     // The search and the callback share this copy, so the indexes Identify returns
                     // line up with the Values order the callback sees.
                     Dictionary<int, Fmd> _fmds = new Dictionary<int, Fmd>(fmds);
-                    int match = DefaultErrorRate;
+                    int errorRate = DefaultErrorRate;
                     IdentifyResult identifyResult = null;
                     // Starting at 1000000 and dividing by 10 while above MinErrorRate, this tries
                     // 1000000 and then 100000 (scores 2147 and 21474) and stops at the first
                     // DP_SUCCESS. It always runs at least once, since the start value exceeds
                     // MinErrorRate.
-                    while ((identifyResult == null || identifyResult.ResultCode != Constants.ResultCode.DP_SUCCESS) && match > MinErrorRate)
+                    while ((identifyResult == null || identifyResult.ResultCode != Constants.ResultCode.DP_SUCCESS) && errorRate > MinErrorRate)
                     {
-                        identifyResult = DPUruNet.Comparison.Identify(result.Data, 1, _fmds.Values, GetThresholdScore(match), numMatches);
-                        match /= 10;
+                        identifyResult = DPUruNet.Comparison.Identify(result.Data, 1, _fmds.Values, GetThresholdScore(errorRate), numMatches);
+                        errorRate /= 10;
                     }
                     if (identifyResult.ResultCode != Constants.ResultCode.DP_SUCCESS)
                     {
