@@ -192,7 +192,6 @@ namespace BarcodeScannerWPF
 
             string Attendance_Directory = appDataBasePath + ConfigurationManager.AppSettings["Attendance_Directory"].ToString();
             string Attendance_FileName = ConfigurationManager.AppSettings["Attendance_FileName"].ToString();
-            string LogsDirectory = appDataBasePath + @"\ScannerLog\";
             string ImportFile_Archived_Directory = appDataBasePath + ConfigurationManager.AppSettings["ImportFile_Archived_Directory"].ToString();
             string Attendance_Archived_Directory = appDataBasePath + ConfigurationManager.AppSettings["Attendance_Archived_Directory"].ToString();
 
@@ -425,7 +424,6 @@ namespace BarcodeScannerWPF
                     IsEveryOneHoursJobRunning = true;
 
                     string ImportFile_Directory = appDataBasePath + ConfigurationManager.AppSettings["ImportFile_Directory"].ToString();
-                    string ImportFile_Archived_Dir = appDataBasePath + ConfigurationManager.AppSettings["ImportFile_Archived_Directory"].ToString();
                     string FileName = ConfigurationManager.AppSettings["FileName"].ToString();
 
                     // enable TLS 1.2
@@ -458,10 +456,10 @@ namespace BarcodeScannerWPF
                                     FileName = CheckFileExists(ImportFile_Directory, FileName);
                                     GenerateCSVFiles(DTable, ImportFile_Directory, FileName, ",");
 
-                                    CheckDirectoryExists(ImportFile_Archived_Dir);
+                                    CheckDirectoryExists(ImportFile_Archived_Directory);
                                     if (Directory.EnumerateFiles(ImportFile_Directory, "*.csv").Count() > 1)
                                     {
-                                        FileMoveRename(ImportFile_Directory + ConfigurationManager.AppSettings["FileName"].ToString(), ImportFile_Archived_Dir + FileName);
+                                        FileMoveRename(ImportFile_Directory + ConfigurationManager.AppSettings["FileName"].ToString(), ImportFile_Archived_Directory + FileName);
                                         FileMoveRename(ImportFile_Directory + FileName, ImportFile_Directory + ConfigurationManager.AppSettings["FileName"].ToString());
                                     }
                                     CustomerBarcodeCache.BarcodeDataTable = GetDataTableFromCsv(ImportFile_Directory + ConfigurationManager.AppSettings["FileName"].ToString(), null);
@@ -795,8 +793,6 @@ namespace BarcodeScannerWPF
             var dataTable = new DataTable();
             try
             {
-                var directoryName = Path.GetDirectoryName(path);
-                var filename = Path.GetFileName(path);
 
                 using (var csv = new CachedCsvReader(new StreamReader(path), true))
                 {
@@ -812,7 +808,6 @@ namespace BarcodeScannerWPF
                     }
 
 
-                    string[] dataRow = new string[csv.GetFieldHeaders().Length];
 
                     // Fetch the indexes of the Barcode and Fmd columns.
                     int barcodeIdx = csv.GetFieldIndex("Barcode");

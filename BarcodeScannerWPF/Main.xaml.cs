@@ -261,11 +261,11 @@ namespace BarcodeScannerWPF
                     var PathToDataFiles = Job.PathToDataFiles();
                     var ImportFile_Directory = PathToDataFiles + ConfigurationManager.AppSettings["ImportFile_Directory"].ToString();
                     var FileName = ConfigurationManager.AppSettings["FileName"].ToString();
-                    var m_table = Job.GetDataTableFromCsv(ImportFile_Directory + FileName, null);
+                    var table = Job.GetDataTableFromCsv(ImportFile_Directory + FileName, null);
 
-                    if (m_table != null)
+                    if (table != null)
                     {
-                        foreach (DataRow row in m_table.Rows)
+                        foreach (DataRow row in table.Rows)
                         {
                             if (row["Fmd"] != null && !String.IsNullOrEmpty(row["Fmd"].ToString()))
                             {

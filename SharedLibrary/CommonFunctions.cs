@@ -210,22 +210,17 @@ namespace SharedLibrary
             {
                 if (Type == "D")
                 {
-                    string linkSourceLocation = ExeShortcutPath + "\\BarcodeScannerWPF.exe";
-
                     File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory), "iGo360 Barcode Scanner" + ".lnk"));
                 }
                 else if (Type == "S")
                 {
-                    string linkSourceLocation = ExeShortcutPath + "\\BarcodeScannerWPF.exe";
                     File.Delete(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonStartMenu), "Programs", "iGo360"), "iGo360 Barcode Scanner" + ".lnk"));
 
-                    linkSourceLocation = ExeShortcutPath + "\\elbeVio.exe";
                     File.Delete(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonStartMenu), "Programs", "iGo360"), "iGo360 Utility" + ".lnk"));
                 }
                 else if(Type == "SU")
                 {
                     // Startup shortcut — CommonStartup, matching where CreateShortcutExe placed it
-                    string linkSourceLocation = ExeShortcutPath + "\\BarcodeScannerWPF.exe";
                     File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonStartup), "iGo360 Barcode Scanner" + ".lnk"));
                 }
             }

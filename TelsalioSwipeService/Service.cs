@@ -261,7 +261,6 @@ namespace syvaria.Tokenizer.TelsalioSwipeService
                 if (data == null)
                 {
                     logService.Warn(string.Format("{0} - EMV read was null", _FunctionName));
-                    data = null;
                     return;
                 }
 
@@ -345,7 +344,6 @@ namespace syvaria.Tokenizer.TelsalioSwipeService
             }
             finally
             {
-                data = null;
                 _bEMVReadInProgress = false;
                 logService.Info("EMV read Completed");
             }
