@@ -814,23 +814,23 @@ namespace BarcodeScannerWPF
                     int fmdIdx = csv.GetFieldIndex("Fmd");
 
                     int csvIdx = -1;
-                    string _val = string.Empty;
+                    string searchValue = string.Empty;
                     if (!String.IsNullOrWhiteSpace(barcode))
                     {
                         csvIdx = barcodeIdx;
-                        _val = barcode;
+                        searchValue = barcode;
                     }
                     else if (!String.IsNullOrWhiteSpace(regFmd))
                     {
                         csvIdx = fmdIdx;
-                        _val = regFmd;
+                        searchValue = regFmd;
                     }
 
                     if (0 <= csvIdx) // Search for the first matching record
                     {
                         while (csv.ReadNextRecord())
                         {
-                            if (csv[csvIdx] == _val)
+                            if (csv[csvIdx] == searchValue)
                             {
                                 AddDataRowToTableFromCsvReader(dataTable, csv);
                                 break;

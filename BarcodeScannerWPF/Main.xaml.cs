@@ -431,9 +431,9 @@ namespace BarcodeScannerWPF
                                 try
                                 {
                                     CustomerBarcodeValidationRequest request = new CustomerBarcodeValidationRequest();
-                                    var tmpStr = SharedLibrary.CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubCashDrawerID));
+                                    var strClubCashDrawerID = SharedLibrary.CommonFunctions.DecryptQueryString(RegistryHelper.ReadRegKey(RegistryHelper.RegKey.ClubCashDrawerID));
                                     int iclubCashDrawerID = 0;
-                                    int.TryParse(tmpStr, out iclubCashDrawerID);
+                                    int.TryParse(strClubCashDrawerID, out iclubCashDrawerID);
 
                                     ItemsRequest itemsRequest = new ItemsRequest();
                                     itemsRequest.ClubCashDrawerID = iclubCashDrawerID;
@@ -592,13 +592,13 @@ namespace BarcodeScannerWPF
             {
                 if (s.Data.FinalUIUpdate && m_dict.ContainsKey(s.Data.ScanTime))
                 {
-                    var task1 = m_dict[s.Data.ScanTime];
-                    if (task1.Status == TaskStatus.RanToCompletion || 
-                        task1.Status == TaskStatus.Faulted || 
-                        task1.Status == TaskStatus.Canceled)
+                    var scanTask = m_dict[s.Data.ScanTime];
+                    if (scanTask.Status == TaskStatus.RanToCompletion || 
+                        scanTask.Status == TaskStatus.Faulted || 
+                        scanTask.Status == TaskStatus.Canceled)
                     {
                         m_dict.Remove(s.Data.ScanTime);
-                        task1.Dispose();
+                        scanTask.Dispose();
                     }
                 }
             }
