@@ -397,7 +397,7 @@ namespace syvaria.Tokenizer.TelsalioSwipeService
                 acquirerResponse[i++] = (byte)((totalLength >> 8) & 0xFF);
                 acquirerResponse[i++] = (byte)(totalLength & 0xFF);
                 totalLength = totalLength - 2;
-                acquirerResponse[i++] = (byte)0xF9;
+                acquirerResponse[i++] = 0xF9;
                 acquirerResponse[i++] = (byte)totalLength;
                 System.Array.Copy(tag1, 0, acquirerResponse, i, tag1.Length); i = i + tag1.Length;
                 System.Array.Copy(deviceSN, 0, acquirerResponse, i, deviceSN.Length); i = i + deviceSN.Length;
@@ -439,7 +439,7 @@ namespace syvaria.Tokenizer.TelsalioSwipeService
 
             acquirerResponse[i++] = (byte)(((requestSize - 2) >> 8) & 0xFF);
             acquirerResponse[i++] = (byte)((requestSize - 2) & 0xFF);
-            acquirerResponse[i++] = (byte)0xF9;
+            acquirerResponse[i++] = 0xF9;
             acquirerResponse[i++] = (byte)(totalLength - 4);
             Array.Copy(tag1, 0, acquirerResponse, i, tag1.Length); i = i + tag1.Length;
             if (macKSN != null)
