@@ -23,7 +23,6 @@ namespace CashDrawerService
             OnStop();
         }
         Timer ServiceTimerCallUserPermissionAccess = null;
-        private static readonly string RegistryPath = SharedLibrary.Setting.RegistryPath;
         private static readonly string RegKeyMultipleReaders = "MultipleCreditCardReader";
         ILogService logService = new FileLogService(typeof(CashDrawer));
 
@@ -74,7 +73,7 @@ namespace CashDrawerService
                     {
 
                         RegistryKey key = SharedLibrary.RegistryHelper.GetLocalMachineRK();
-                        using (RegistryKey rkeyControl = key.OpenSubKey(RegistryPath, true))
+                        using (RegistryKey rkeyControl = key.OpenSubKey(SharedLibrary.Setting.RegistryPath, true))
                         {
                             if (rkeyControl != null)
                             {
@@ -82,7 +81,7 @@ namespace CashDrawerService
                             }
                             else
                             {
-                                using (RegistryKey newKey = key.CreateSubKey(RegistryPath, true))
+                                using (RegistryKey newKey = key.CreateSubKey(SharedLibrary.Setting.RegistryPath, true))
                                 {
                                     if (newKey != null)
                                     {
